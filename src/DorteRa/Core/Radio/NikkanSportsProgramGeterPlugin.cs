@@ -42,6 +42,6 @@ namespace DorteRa.Core.Radio
 		/// <summary>
 		/// コンストラクタ
 		/// </summary>
-		private NikkanSportsProgramGeterPlugin() : base(new NikkanSportsProgramGeter(), "Nikkan_") { }
+		public NikkanSportsProgramGeterPlugin() : base(new NikkanSportsProgramGeter(), "Nikkan_") { }
 	}
 }

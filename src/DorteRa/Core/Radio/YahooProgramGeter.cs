@@ -20,7 +20,7 @@ namespace DorteRa.Core.Radio {
 		public String Title { get { return "Yahoo番組情報(HTML)"; } }
 		public String Description { get { return "Yahoo番組表から番組情報を取得します。\r\nソースがHTMLなので安定した取得ができない可能性があります。"; } }
 		public Guid Guid { get { return this.GetType().GUID; } }
-		private YahooProgramGeterPlugin() : base(new YahooProgramGeter(),"Yahoo_") { }
+		public YahooProgramGeterPlugin() : base(new YahooProgramGeter(),"Yahoo_") { }
 	}
 
 	public class YahooProgramGeter : BaseRadioProgramGeter {

@@ -15,10 +15,15 @@ namespace DorteRa.Sound.COM
         /// Each method returns an HRESULT; zero means success and callers check it instead of
         /// relying on exceptions.
         /// </summary>
+        [PreserveSig]
         int GetCount(out uint cProps);
+        [PreserveSig]
         int GetAt(uint iProp, out PROPERTYKEY pkey);
+        [PreserveSig]
         int GetValue(ref PROPERTYKEY key, out PROPVARIANT pv);
+        [PreserveSig]
         int SetValue(ref PROPERTYKEY key, ref PROPVARIANT pv);
+        [PreserveSig]
         int Commit();
     }
 }

@@ -1,0 +1,74 @@
+// Stand-in for Managed DirectX (Microsoft.DirectX.DirectSound.dll), which no package serves.
+// The clock both kinds of buffer run on.
+using System;
+using System.Diagnostics;
+
+namespace Microsoft.DirectX.DirectSound
+{
+	/// <summary>
+	/// 経過時間からバイト数を数える時計。止めている間は進みません。
+	/// </summary>
+	internal class PcmClock
+	{
+		private readonly Stopwatch _watch = new Stopwatch();
+		private readonly int _bytesPerSecond;
+		private readonly int _blockAlign;
+		private long _base;
+
+		public PcmClock(WaveFormat format)
+		{
+			_bytesPerSecond = format.AverageBytesPerSecond;
+			_blockAlign = Math.Max((int)format.BlockAlign, 1);
+		}
+
+		public bool Running { get { return _watch.IsRunning; } }
+
+		/// <summary>
+		/// Bytes since the buffer was created, whole blocks only. e.g. 1.5 s at 176400 bytes/s
+		/// is 264600.
+		/// </summary>
+		public long Position
+		{
+			get
+			{
+				long bytes = (long)(_watch.ElapsedTicks * (double)_bytesPerSecond / Stopwatch.Frequency);
+				return _base + bytes / _blockAlign * _blockAlign;
+			}
+		}
+
+		public void Start()
+		{
+			if (!_watch.IsRunning)
+			{
+				_watch.Reset();
+				_watch.Start();
+			}
+		}
+
+		public void Stop()
+		{
+			Stop(Position);
+		}
+
+		/// <summary>
+		/// Stops with the position set to the given value, e.g. the end of a buffer that does
+		/// not loop.
+		/// </summary>
+		public void Stop(long position)
+		{
+			if (_watch.IsRunning)
+			{
+				_watch.Reset();
+				_base = position;
+			}
+		}
+
+		/// <summary>
+		/// e.g. 10 ms at 176400 bytes/s is 1764 bytes.
+		/// </summary>
+		public int BytesOf(int milliSeconds)
+		{
+			return (int)((long)_bytesPerSecond * milliSeconds / 1000) / _blockAlign * _blockAlign;
+		}
+	}
+}
