@@ -14,7 +14,22 @@ namespace radika
         public abstract TunerState State { get; }
         public int ConnectingCount { get; protected set; }
 
-        protected abstract IAMFReader CreateReaderCore(int priority);
+        /// <summary>
+        /// The written devices override this one; the newer ones override the overload taking the
+        /// plug-in's PriorityMode, which this default forwards to.
+        /// </summary>
+        protected virtual IAMFReader CreateReaderCore(int priority)
+        {
+            return CreateReaderCore(priority, PriorityMode);
+        }
+        protected virtual IAMFReader CreateReaderCore(int priority, PriorityMode priorityMode)
+        {
+            throw new NotSupportedException(GetType().Name + " overrides neither CreateReaderCore.");
+        }
+        /// <summary>
+        /// The creating plug-in's PriorityMode, set by BaseTunerDevicePlugin when it hands out the device.
+        /// </summary>
+        public PriorityMode PriorityMode { get; set; } = PriorityMode.SubsequentPriority;
         protected abstract IAMFWriterPlugin CreateWriterPlugin(BasePCMStream pcmStream);
 
         public BaseTunerDevice()

@@ -14,15 +14,43 @@ namespace radika
     /// </summary>
     public abstract class BaseTunerDevicePlugin:ITunerDevicePlugin
     {
-        public abstract bool IsDuplicatable { get; }
+        public virtual bool IsDuplicatable { get { return false; } }
         public abstract string Title { get; }
         public abstract string Description { get; }
 
 
         public abstract ITunerDevice CreateTunerDevice(string stationName);
 
+        /// <summary>
+        /// Hands the plug-in's PriorityMode to devices of the newer form (CreateReaderCore(int, PriorityMode)).
+        /// </summary>
+        ITunerDevice ITunerDevicePlugin.CreateTunerDevice(string stationName)
+        {
+            ITunerDevice device = CreateTunerDevice(stationName);
+            BaseTunerDevice b = device as BaseTunerDevice;
+            if (b != null)
+            {
+                b.PriorityMode = PriorityMode;
+            }
+            return device;
+        }
+
         public abstract DialogResult ShowDialog(IWin32Window window, string[] stationNames);
-        public abstract PriorityMode PriorityMode { set; get; }
+        private PriorityMode _priorityMode = PriorityMode.SubsequentPriority;
+        public virtual PriorityMode PriorityMode { set { _priorityMode = value; } get { return _priorityMode; } }
+
+        /// <summary>
+        /// True for a device of this machine (sound card, tuner), false for a network service.
+        /// </summary>
+        public virtual bool IsLocal { get { return false; } }
+        /// <summary>
+        /// Stations the plug-in offers without setting.
+        /// </summary>
+        public virtual RadioStation[] DefaultStations { get { return new RadioStation[0]; } }
+        public virtual ITunerDevice CreateDefaultTunerDevice(string stationName)
+        {
+            throw new TunerDeviceException("デフォルト局がありません。");
+        }
 
         /// <summary>
         /// Guid.Empty is rejected before loading. Loader failures are rethrown as
@@ -106,7 +134,7 @@ namespace radika
         /// Static, so this plugin and its capture subclass share one client. Priority mode and
         /// connection limits therefore apply across all their instances.
         /// </summary>
-        public static readonly RMTPAudioSharedClient2 _share = new RMTPAudioSharedClient2();
+        public static readonly AMFAudioSharedClient _share = new AMFAudioSharedClient();
 
         public override bool IsDuplicatable{get{return false;}}
         public bool Capture { get; protected set; }
@@ -163,6 +191,23 @@ namespace radika
         }
 
         public static RadikaApp App { get; set; }
+
+        /// <summary>
+        /// The stations offered when the list cannot be read.
+        /// </summary>
+        public static RadikoStation[] DefaultStation
+        {
+            get { return RadikoStation.DefaultStation; }
+        }
+
+        /// <summary>
+        /// Reads the Radiko stations of the area (0 or less: the area the service detects) into
+        /// stationList; area is updated on OK.
+        /// </summary>
+        public static DialogResult ShowStationUpdateDialog(IWin32Window window, System.Collections.Generic.List<RadikoStation> stationList, ref int area)
+        {
+            return RadikaForm.ShowStationUpdateDialog(window, stationList, false, ref area);
+        }
         public override string Title
         {
             get { return "ラジコ"; }

@@ -18,7 +18,7 @@ namespace radika
             get { return _isAlive; }
         }
 
-        private TunerState _isAlive = null;
+        private TunerState _isAlive = TunerState.Inactive;
 
         public DShowTunerDevice()
             : base()

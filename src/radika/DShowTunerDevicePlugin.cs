@@ -14,7 +14,7 @@ namespace radika
         /// This client is static, so every instance of this plugin reads and writes PriorityMode
         /// through the same object.
         /// </summary>
-        public readonly static RMTPAudioSharedClient2 _share = new RMTPAudioSharedClient2();
+        public readonly static AMFAudioSharedClient _share = new AMFAudioSharedClient();
 
         public override bool IsDuplicatable
         {
@@ -37,7 +37,7 @@ namespace radika
                 return "DirectShowによる音声の録音再生をサポートします。";
             }
         }
-        private DShowTunerDevicePlugin()
+        public DShowTunerDevicePlugin()
         {
         }
         /// <summary>

@@ -205,7 +205,6 @@ namespace radika
                                         WriteCore(body, packet.NormalaizedHeader.ChannelId, timestamp, (AMFHeader.RTMPPacketType)type);
                                         break;
                                     default:
-                                        buffer.Seek(length, SeekOrigin.Current);
                                         break;
                                 }
                                 // Skips the 4-byte previous-tag-size that follows each FLV tag.

@@ -16,7 +16,7 @@ namespace radika
         /// <summary>
         /// 全てのHukkouRadikoTunerDevicePluginが扱うRTMPの情報を共有化する。
         /// </summary>
-        public static readonly RMTPAudioSharedClient2 _share = new RMTPAudioSharedClient2();
+        public static readonly AMFAudioSharedClient _share = new AMFAudioSharedClient();
 
         public override bool IsDuplicatable
         {
@@ -242,13 +242,17 @@ namespace radika
         {
 
         }
+        public HukkouRadikoTunerDevice(StreamType type, String stationID, RadikaApp app)
+            : base(type, stationID, app)
+        {
+        }
 		protected override IAMFReader CreateReaderCore(int priority)
 		{
 			try
 			{
 				// Uses the base plugin's static _share, so connections from both plugin types
 				// count toward the same MaxConnectionCount.
-				return CreateReader<HukkouRadikoTunerDevice>(HukkouRadikoTunerDevicePlugin._share, Capture, StationID, RadikoStation.HukkouRadikoPlayerURL, priority);
+				return CreateReader<HukkouRadikoTunerDevice>(HukkouRadikoTunerDevicePlugin._share, Type, StationID, RadikoStation.HukkouRadikoPlayerURL, priority);
 			}
 			catch (AMFReaderMaxConnectionException e)
 			{

@@ -29,11 +29,21 @@ namespace radika
 		/// <summary>
 		/// プラグインの初期処理を行います。
 		/// </summary>
-		private HukkouRadikoTunerSmartPhoneDevicePlugin()
+		public HukkouRadikoTunerSmartPhoneDevicePlugin()
 		{
 			// Selects the smartphone connection for this plugin; the rest of the behaviour comes
 			// from the base tuner plugin class.
-			this.Capture = RadikoTunerDevice.StreamType.SmartPhone;
+			this.StreamType = RadikoTunerDevice.StreamType.SmartPhone;
+		}
+
+		/// <summary>
+		/// The stream this plug-in's devices read.
+		/// </summary>
+		private RadikoTunerDevice.StreamType StreamType;
+
+		public override ITunerDevice CreateTunerDevice(string stationName)
+		{
+			return new HukkouRadikoTunerDevice(StreamType, GetStationID(stationName), RadikoTunerDevicePlugin.App);
 		}
 	}
 }

@@ -47,7 +47,7 @@ namespace radika
 		{
 			// With NextPage false the chain ends here instead of opening WizardPanel.
 			if(NextPage)
-				Next(new radika.WizardPanel(_settings, _app));
+				Next(new radika.WizardPanel2(_settings, _app));
 			else
 				Next();
 		}

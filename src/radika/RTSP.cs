@@ -381,7 +381,7 @@ namespace radika {
             var response = new RTSPHeader(this._stream);
 
             if (response.Response < 200 || response.Response >= 300) {
-                throw new AMFReaderException("RTSPエラー" + response.Response);
+                throw new RTSPException("RTSPエラー" + response.Response);
             }
         }
 
@@ -401,7 +401,7 @@ namespace radika {
             if (checkResponse) {
                 var response = new RTSPHeader(this._stream);
                 if (response.Response < 200 || response.Response >= 300) {
-                    throw new AMFReaderException("RTSPエラー" + response.Response);
+                    throw new RTSPException("RTSPエラー" + response.Response);
                 }
             }
         }
@@ -555,7 +555,7 @@ namespace radika {
 
                         if (rch != null) {
                             if (rch.RTPChannel == ch) {
-                                var packet = this.ReadRTP(stream, (int)len, rch.Mode);
+                                var packet = ReadRTP(stream, (int)len, rch.Mode);
 
                                 if (rch.SSRC == packet.SSRC) {
                                     this.AddRTPPacket(packet, rch, false);

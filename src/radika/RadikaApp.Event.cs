@@ -268,7 +268,8 @@ namespace radika
                         = Application.OpenForms.Cast<Form>().ToArray();
                     foreach (Form form in forms)
                     {
-                        form.Close();
+                        // This runs on the worker thread: the close goes to the form's own thread.
+                        if (!form.IsDisposed) form.Invoke(new MethodInvoker(form.Close));
                     }
                     break;
                 default: break;

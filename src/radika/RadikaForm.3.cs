@@ -18,6 +18,11 @@ using DorteRa.Scheduler;
 using DorteRa.Xml;
 using DorteRa.Rss;
 using DorteRa.Controls;
+using Application = System.Windows.Forms.Application;
+using MessageBox = System.Windows.Forms.MessageBox;
+using Clipboard = System.Windows.Forms.Clipboard;
+using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
+using Cursor = System.Windows.Forms.Cursor;
 
 namespace radika
 {

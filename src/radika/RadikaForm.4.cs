@@ -138,6 +138,9 @@ namespace radika
 			toolStripMenuItem_CompleteAction_Non.Checked = false;
 			toolStripMenuItem_CompleteAction_Standby.Checked = false;
 			toolStripMenuItem_CompleteAction_Hibernation.Checked = false;
+			toolStripMenuItem_CompleteAction_Reboot.Checked = false;
+			toolStripMenuItem_CompleteAction_Shutdown.Checked = false;
+			toolStripMenuItem_CompleteAction_Close.Checked = false;
 			((ToolStripMenuItem)toolStripMenuItem_CompleteAction.DropDownItems[(int)App.ScheduleCompleteAction]).Checked = true;
 			}
 

@@ -18,7 +18,7 @@ using radika.Properties;
 using DorteRa;
 using DorteRa.Core;
 using DorteRa.Core.Radio;
-using DorteRa.Core.Radio.RadioView;
+using static DorteRa.Core.Radio.RadioView;
 using DorteRa.Controls;
 using DorteRa.RadikoClient;
 using DorteRa.RadikoClient.Menu;
@@ -324,7 +324,7 @@ namespace radika{
 		/// ウィザード ダイアログでサスペンドモードの設定を行います。
 		/// </summary>
 		void SuspendModeWizard(){
-			var dialog=new WizardTest(new WizardPanel(Settings,App));
+			var dialog=new WizardTest(new WizardPanel2(Settings,App));
 			dialog.ShowDialog("サスペンドモードの設定",this);
 		}
 		/// <summary>

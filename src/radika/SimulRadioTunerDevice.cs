@@ -48,7 +48,7 @@ namespace radika
 				// The shared client keys connections by URL; the factory only runs when a new
 				// connection is needed. The timeout is converted from seconds to milliseconds, so
 				// 60 becomes 60000.
-				return SimulRadioTunerDevicePlugin._share.Create(rtmpurl, () => new WM_RTSPReader(rtmpurl, _timeoutSeconds*1000, true),priority,_sharedConnection,priorityMode);
+				return SimulRadioTunerDevicePlugin._share.Create(rtmpurl, () => new WM_RTSPReader(rtmpurl, _timeoutSeconds*1000),priority,_sharedConnection,priorityMode);
 			}
 			catch (AMFReaderMaxConnectionException ex)
 			{

@@ -33,7 +33,7 @@ namespace radika
 		/// Product ID, vendor ID and version, with the same values and order as the constants in
 		/// ThankoUSBSWFAMTuner.
 		/// </summary>
-		private ThankoUSBSWFAMTunerPlugin()
+		public ThankoUSBSWFAMTunerPlugin()
 			: base(0x818a, 0x10c4, 0x0100)
 		{}
 	}

@@ -468,7 +468,7 @@ namespace radika
 						throw new AMFWriterException("ASFオブジェクトサイズが読み込めませんでした。");
 					objectSize = BitConverter.ToUInt64(buffer, 0);
 					stream.Write(BitConverter.GetBytes(objectSize), 0, 8);
-					objectSize -= (8 + 16 + 8);
+					objectSize -= (16 + 8);
 
 					while (objectSize > 0)
 					{
@@ -949,7 +949,7 @@ namespace radika
 						objectSize = BitConverter.ToUInt64(buffer, 0);
 						stream.Write(buffer, 0, 8);
 
-						objectSize -= (8 + 16 + 8);
+						objectSize -= (16 + 8);
 						while (objectSize > 0)
 						{
 							int readSize = hederStream.Read(buffer, 0, (int)((ulong)buffer.Length < objectSize ? (ulong)buffer.Length : objectSize));

@@ -113,9 +113,9 @@ namespace radika
                         this._app.SuspendMarginSecond = margin;
 
                         this._settings.SaveCompleteAction = false;
-                        this._settings.SuspendAutoSet = this.radioButton5.IsChecked == true ? CompleteActionSetMode.Hibernate : CompleteActionSetMode.Standby;
+                        this._settings.SuspendAutoSet = this.radioButton5.IsChecked == true ? CompleteActionSetMode.Hibernation : CompleteActionSetMode.Standby;
                         this._settings.ShutdownAutoSet = CompleteActionSetMode.Shutdown;
-                        this._settings.SelfResumeSuspendAutoSet = this.radioButton5.IsChecked == true ? CompleteActionSetMode.Hibernate : CompleteActionSetMode.Standby;
+                        this._settings.SelfResumeSuspendAutoSet = this.radioButton5.IsChecked == true ? CompleteActionSetMode.Hibernation : CompleteActionSetMode.Standby;
                         // Resumes not started by Radika reset the completion action, which matches
                         // the "何もしない" row shown above.
                         this._settings.AnotherResumeSuspendAutoSet = CompleteActionSetMode.Reset;
@@ -178,7 +178,7 @@ namespace radika
                     {
                         // Only radioButton5 maps to hibernation. radioButton3 and radioButton4
                         // both map to standby and differ only in margin.
-                        this._app.ScheduleCompleteAction = this.radioButton5.IsChecked == true ? CompleteAction.Hibernate : CompleteAction.Standby;
+                        this._app.ScheduleCompleteAction = this.radioButton5.IsChecked == true ? CompleteAction.Hibernation : CompleteAction.Standby;
                         this._app.SuspendMarginSecond = margin;
 
                         this._settings.SaveCompleteAction = true;

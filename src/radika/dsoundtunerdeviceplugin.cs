@@ -11,7 +11,9 @@ namespace radika
 	/// typeof(T).GUID returns this value, which is how plugin IDs are taken here, so changing it
 	/// changes this plugin's ID.
 	/// </summary>
-	[System.Runtime.InteropServices.Guid("35CD2E42-5773-409e-B9C8-4A8251E07942")]
+	// The GUID 35CD2E42-5773-409e-B9C8-4A8251E07942 is carried by AudioCaptureTunerDevicePlugin (InnerPlugins_Wave_RM.cs),
+	// which captures the same DirectSound devices through DSoundInputStreamPlugin, so the loader lists only that one.
+	//[System.Runtime.InteropServices.Guid("35CD2E42-5773-409e-B9C8-4A8251E07942")]
 	public class DSoundTunerDevicePlugin : BaseTunerDevicePlugin
 	{
 		#region static
@@ -21,7 +23,7 @@ namespace radika
 		/// <summary>
 		/// デバイスとURLで同時再生制御/優先度制御を行う
 		/// </summary>
-		public static readonly Dictionary<string, RMTPAudioSharedClient2> _share = new Dictionary<string, RMTPAudioSharedClient2>();
+		public static readonly Dictionary<string, AMFAudioSharedClient> _share = new Dictionary<string, AMFAudioSharedClient>();
 
 		/// <summary>
 		/// _shareのAccess時のロックに使用するオブジェクト。
@@ -32,16 +34,16 @@ namespace radika
 		/// 指定されたデバイスの共有クライアントを取得します。
 		/// </summary>
 		/// <exception cref="ArgumentNullException">deviceがnullです。</exception>
-		public static RMTPAudioSharedClient2 GetRMTPAudioSharedClient(string device)
+		public static AMFAudioSharedClient GetRMTPAudioSharedClient(string device)
 		{
 			if (string.IsNullOrEmpty(device)) {
 				throw new ArgumentNullException("device");
 			}
-			RMTPAudioSharedClient2 share = null;
+			AMFAudioSharedClient share = null;
 
 			lock (_share_Guard) {
 				if (!_share.TryGetValue(device, out share)) {
-					share = _share[device] = new RMTPAudioSharedClient2();
+					share = _share[device] = new AMFAudioSharedClient();
 					// New per-device clients take the current static mode.
 					share.PriorityMode = _priorityMode;
 					// One capture connection per device at a time, so a second recording on the

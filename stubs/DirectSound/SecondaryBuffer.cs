@@ -287,8 +287,48 @@ namespace Microsoft.DirectX.DirectSound
 					Array.Copy(_data, 0, chunk, first, size - first);
 				}
 
+				ApplyEffects(chunk, size);
 				ApplyVolume(chunk, size);
 				_recorder.Write(chunk, 0, size);
+			}
+		}
+
+		/// <summary>
+		/// Runs the played bytes through the effects in order, as DirectSound does before the
+		/// volume.
+		/// </summary>
+		private void ApplyEffects(byte[] buffer, int size)
+		{
+			if (_effects.Count == 0)
+			{
+				return;
+			}
+
+			bool eight = _format.BitsPerSample == 8;
+			int count = eight ? size : size / 2;
+			double[] samples = new double[count];
+			for (int i = 0; i < count; i++)
+			{
+				samples[i] = eight ? buffer[i] - 0x80 : BitConverter.ToInt16(buffer, i * 2);
+			}
+
+			foreach (ParamEqEffect effect in _effects)
+			{
+				effect.Process(samples, count, _format.Channels, _format.SamplesPerSecond);
+			}
+
+			for (int i = 0; i < count; i++)
+			{
+				if (eight)
+				{
+					buffer[i] = (byte)(Math.Max(-128, Math.Min(127, Math.Round(samples[i]))) + 0x80);
+				}
+				else
+				{
+					short sample = (short)Math.Max(short.MinValue, Math.Min(short.MaxValue, Math.Round(samples[i])));
+					buffer[i * 2] = (byte)sample;
+					buffer[i * 2 + 1] = (byte)(sample >> 8);
+				}
 			}
 		}
 

@@ -99,7 +99,8 @@ namespace Microsoft.DirectX.DirectSound
 	}
 
 	/// <summary>
-	/// パラメトリックイコライザ。The stand-in keeps the parameters; it does not filter the sound.
+	/// パラメトリックイコライザ。The stand-in filters what its buffer plays with one peaking biquad
+	/// (the Audio EQ Cookbook's) at Center, Bandwidth and Gain.
 	/// </summary>
 	public class ParamEqEffect
 	{
@@ -134,6 +135,50 @@ namespace Microsoft.DirectX.DirectSound
 				}
 
 				_parameters = value;
+			}
+		}
+
+		// Filter state per channel: the last two inputs and outputs.
+		private double[] _x1, _x2, _y1, _y2;
+
+		/// <summary>
+		/// Filters interleaved samples in place. A band at or above half the sample rate, or with
+		/// no gain, passes the sound unchanged.
+		/// </summary>
+		internal void Process(double[] samples, int count, int channels, int samplesPerSecond)
+		{
+			EffectsParamEq p = _parameters;
+			if (p.Gain == 0 || p.Center >= samplesPerSecond / 2.0)
+			{
+				return;
+			}
+
+			if (_x1 == null || _x1.Length != channels)
+			{
+				_x1 = new double[channels];
+				_x2 = new double[channels];
+				_y1 = new double[channels];
+				_y2 = new double[channels];
+			}
+
+			double a = Math.Pow(10.0, p.Gain / 40.0);
+			double w0 = 2 * Math.PI * p.Center / samplesPerSecond;
+			double octaves = p.Bandwidth / 12.0;
+			double alpha = Math.Sin(w0) * Math.Sinh(Math.Log(2.0) / 2 * octaves * w0 / Math.Sin(w0));
+			double a0 = 1 + alpha / a;
+			double b0 = (1 + alpha * a) / a0, b1 = -2 * Math.Cos(w0) / a0, b2 = (1 - alpha * a) / a0;
+			double a1 = -2 * Math.Cos(w0) / a0, a2 = (1 - alpha / a) / a0;
+
+			for (int i = 0; i < count; i++)
+			{
+				int c = i % channels;
+				double x = samples[i];
+				double y = b0 * x + b1 * _x1[c] + b2 * _x2[c] - a1 * _y1[c] - a2 * _y2[c];
+				_x2[c] = _x1[c];
+				_x1[c] = x;
+				_y2[c] = _y1[c];
+				_y1[c] = y;
+				samples[i] = y;
 			}
 		}
 	}

@@ -38,3 +38,157 @@ uint32_t SetThreadExecutionState(uint32_t flags)
 	log_call("SetThreadExecutionState", flags);
 	return previous;
 }
+
+/* Power requests of RadikaApp.NativeMethod (the complete action after the last schedule). Nothing
+ * is shut down: the request is only recorded (RADIKA_WIN32_LOG) and reported as granted. */
+void *GetCurrentProcess(void)
+{
+	return (void *)(intptr_t)-1;
+}
+
+int CloseHandle(void *handle)
+{
+	(void)handle;
+	return 1;
+}
+
+/* advapi32 (mapped from advapi32.dll): the token holds no privileges here; the shutdown
+ * privilege is simply reported as enabled. */
+int OpenProcessToken(void *process, uint32_t access, void **token)
+{
+	(void)process;
+	log_call("OpenProcessToken", access);
+	if (token != NULL) *token = (void *)(intptr_t)0x7e57;
+	return 1;
+}
+
+int LookupPrivilegeValue(const void *system, const void *name, int64_t *luid)
+{
+	(void)system; (void)name;
+	if (luid != NULL) *luid = 19; /* SE_SHUTDOWN_PRIVILEGE */
+	return 1;
+}
+
+int AdjustTokenPrivileges(void *token, int disableAll, void *newState, int32_t length, void *previous, void *returnLength)
+{
+	(void)token; (void)newState; (void)length; (void)previous; (void)returnLength;
+	log_call("AdjustTokenPrivileges", (unsigned long)disableAll);
+	return 1;
+}
+
+/* user32 ExitWindowsEx: EWX_REBOOT 2, EWX_POWEROFF 8 (plus EWX_FORCE 4 ...). */
+int ExitWindowsEx(uint32_t flags, int32_t reason)
+{
+	(void)reason;
+	log_call("ExitWindowsEx", flags);
+	return 1;
+}
+
+/* kernel32 LoadLibrary/GetProcAddress/FreeLibrary over dlopen/dlsym, for the AAC decoders that load
+ * their library at run time (radika's DynamicAACAudioDecoder2). The Windows DLL names are mapped to
+ * the Linux libraries: "libfaad2.dll" is Debian's libfaad2 (libfaad.so.2). Its NeAACDec* functions
+ * take and fill C unsigned long, which is 64 bits on Linux and 32 on Windows, so NeAACDecInit and
+ * NeAACDecDecode are handed out as wrappers with the Windows layout the program declares. Any other
+ * name is passed to dlopen as it is. */
+#include <dlfcn.h>
+#include <string.h>
+#include <strings.h>
+
+struct faad_frame_info_linux {
+	unsigned long bytesconsumed;
+	unsigned long samples;
+	unsigned char channels;
+	unsigned char error;
+	unsigned long samplerate;
+	unsigned char sbr, object_type, header_type;
+	unsigned char num_front_channels, num_side_channels, num_back_channels, num_lfe_channels;
+	unsigned char channel_position[64];
+	unsigned char ps;
+};
+
+struct faad_frame_info_windows {
+	uint32_t bytesconsumed;
+	uint32_t samples;
+	unsigned char channels;
+	unsigned char error;
+	uint32_t samplerate;
+	unsigned char sbr, object_type, header_type;
+	unsigned char num_front_channels, num_side_channels, num_back_channels, num_lfe_channels;
+	unsigned char channel_position[64];
+	unsigned char ps;
+};
+
+static void *faad_lib;
+static long (*faad_init)(void *, unsigned char *, unsigned long, unsigned long *, unsigned char *);
+static void *(*faad_decode)(void *, struct faad_frame_info_linux *, unsigned char *, unsigned long);
+
+static int32_t faad_init_windows(void *h, unsigned char *buffer, uint32_t size, uint32_t *samplerate, unsigned char *channels)
+{
+	unsigned long rate = 0;
+	long r = faad_init(h, buffer, size, &rate, channels);
+	*samplerate = (uint32_t)rate;
+	return (int32_t)r;
+}
+
+static void *faad_decode_windows(void *h, struct faad_frame_info_windows *info, unsigned char *buffer, uint32_t size)
+{
+	struct faad_frame_info_linux l;
+	memset(&l, 0, sizeof l);
+	void *pcm = faad_decode(h, &l, buffer, size);
+	info->bytesconsumed = (uint32_t)l.bytesconsumed;
+	info->samples = (uint32_t)l.samples;
+	info->channels = l.channels;
+	info->error = l.error;
+	info->samplerate = (uint32_t)l.samplerate;
+	info->sbr = l.sbr;
+	info->object_type = l.object_type;
+	info->header_type = l.header_type;
+	info->num_front_channels = l.num_front_channels;
+	info->num_side_channels = l.num_side_channels;
+	info->num_back_channels = l.num_back_channels;
+	info->num_lfe_channels = l.num_lfe_channels;
+	memcpy(info->channel_position, l.channel_position, sizeof info->channel_position);
+	info->ps = l.ps;
+	return pcm;
+}
+
+void *LoadLibrary(const char *name)
+{
+	if (name == NULL) return NULL;
+	log_call(name, 0);
+	if (strcasecmp(name, "libfaad2.dll") == 0)
+	{
+		void *lib = dlopen("libfaad.so.2", RTLD_NOW);
+		if (lib != NULL) faad_lib = lib;
+		return lib;
+	}
+	return dlopen(name, RTLD_NOW);
+}
+
+void *LoadLibraryA(const char *name)
+{
+	return LoadLibrary(name);
+}
+
+void *GetProcAddress(void *module, const char *name)
+{
+	if (module == NULL || name == NULL) return NULL;
+	void *proc = dlsym(module, name);
+	if (proc == NULL || module != faad_lib) return proc;
+	if (strcmp(name, "NeAACDecInit") == 0)
+	{
+		faad_init = proc;
+		return (void *)faad_init_windows;
+	}
+	if (strcmp(name, "NeAACDecDecode") == 0)
+	{
+		faad_decode = proc;
+		return (void *)faad_decode_windows;
+	}
+	return proc;
+}
+
+int FreeLibrary(void *module)
+{
+	return module != NULL && dlclose(module) == 0;
+}

@@ -83,6 +83,27 @@ namespace DorteRa.Core
 			return (e is TargetInvocationException && e.InnerException != null) ? e.InnerException : e;
 		}
 
+		/// <summary>
+		/// A type whose base cannot be loaded (e.g. a WPF page under Mono, which has no WPF) is no plug-in.
+		/// </summary>
+		private static bool IsPlugin(Type type)
+		{
+			try
+			{
+				return type.IsClass && !type.IsAbstract && typeof(T).IsAssignableFrom(type)
+					&& type.IsDefined(typeof(GuidAttribute), false)
+					&& type.GetConstructor(Type.EmptyTypes) != null;
+			}
+			catch (TypeLoadException)
+			{
+				return false;
+			}
+			catch (FileNotFoundException)
+			{
+				return false;
+			}
+		}
+
 		private static IEnumerable<Type> FindTypes(IEnumerable<Assembly> assemblies)
 		{
 			var guids = new HashSet<Guid>();
@@ -99,10 +120,7 @@ namespace DorteRa.Core
 				}
 				foreach (var type in types)
 				{
-					if (type.IsClass && !type.IsAbstract && typeof(T).IsAssignableFrom(type)
-						&& type.IsDefined(typeof(GuidAttribute), false)
-						&& type.GetConstructor(Type.EmptyTypes) != null
-						&& guids.Add(type.GUID))
+					if (IsPlugin(type) && guids.Add(type.GUID))
 					{
 						yield return type;
 					}

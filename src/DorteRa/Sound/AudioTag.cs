@@ -371,27 +371,27 @@ namespace DorteRa.Sound
                 }
             }
             MemoryStream stream = new MemoryStream();
-            ID3Tag_WriteTextFrame(stream, "TIT2", Title, enc);
-            ID3Tag_WriteTextFrame(stream, "TPE1", Artist, enc);
-            ID3Tag_WriteTextFrame(stream, "TALB", Album, enc);
+            ID3Tag_WriteTextFrame(stream, "TIT2", Title, enc, ver);
+            ID3Tag_WriteTextFrame(stream, "TPE1", Artist, enc, ver);
+            ID3Tag_WriteTextFrame(stream, "TALB", Album, enc, ver);
             // v2.4 stores the Year text in TDRC and v2.3 in TYER; ReleaseDate is not used for ID3.
             if (ID3Version.ID3V2_4 == ver)
             {
-                ID3Tag_WriteTextFrame(stream, "TDRC", Year, enc);
+                ID3Tag_WriteTextFrame(stream, "TDRC", Year, enc, ver);
             }
             else
             {
-                ID3Tag_WriteTextFrame(stream, "TYER", Year, enc);
+                ID3Tag_WriteTextFrame(stream, "TYER", Year, enc, ver);
             }
-            ID3Tag_WriteTextFrame(stream, "TCON", Genre, enc);
-            ID3Tag_WriteTextFrame(stream, "TRCK", TrackText, enc);
-            ID3Tag_WriteLanguageTextFrame(stream, "COMM", Comment, enc);
+            ID3Tag_WriteTextFrame(stream, "TCON", Genre, enc, ver);
+            ID3Tag_WriteTextFrame(stream, "TRCK", TrackText, enc, ver);
+            ID3Tag_WriteLanguageTextFrame(stream, "COMM", Comment, enc, ver);
             // A set Image takes priority over ImageFiles. Otherwise the first file that opens and
             // decodes becomes the single APIC frame, and files failing with IOException or
             // ArgumentException are skipped. If none works, no picture frame is written.
             if (Image != null)
             {
-                ID3Tag_WriteImageFrame(stream, "APIC", Image, ID3Encoding.Default);
+                ID3Tag_WriteImageFrame(stream, "APIC", Image, ID3Encoding.Default, ver);
             }
             else if (ImageFiles.Length > 0)
             {
@@ -406,7 +406,7 @@ namespace DorteRa.Sound
                                 // The frame is written inside the using because an image from
                                 // Image.FromStream needs its stream open while it is read.
                                 Image img = Image.FromStream(fileStream);
-                                ID3Tag_WriteImageFrame(stream, "APIC", img, ID3Encoding.Default);
+                                ID3Tag_WriteImageFrame(stream, "APIC", img, ID3Encoding.Default, ver);
                                 break;
                             }
                         }
@@ -473,7 +473,7 @@ namespace DorteRa.Sound
         /// 7*128 + 118 = 1014. The swaps and the final ToInt32 both rely on BitConverter being
         /// little-endian.
         /// </summary>
-        private int ID3Tag_FrameSizeToWrite(int size)
+        private static int ID3Tag_FrameSizeToWrite(int size)
         {
             var tmp = BitConverter.GetBytes(size);
             var tmp2 = tmp[0];
@@ -498,7 +498,7 @@ namespace DorteRa.Sound
         /// <param name="stream">宛先。</param>
         /// <param name="tag">タグ名。</param>
         /// <param name="valueSize">宛先に書き込むフレームの大きさ。</param>
-        private static void ID3Tag_WriteFrameHeader(Stream stream, string tag, int valueSize)
+        private static void ID3Tag_WriteFrameHeader(Stream stream, string tag, int valueSize, ID3Version ver)
         {
             if (stream == null)
             {
@@ -514,10 +514,15 @@ namespace DorteRa.Sound
             }
             // Writes the frame ID as four single-byte characters, then the size most significant
             // byte first, then two zero flag bytes. The Reverse relies on little-endian
-            // BitConverter, and valueSize excludes this 10-byte header.
+            // BitConverter, and valueSize excludes this 10-byte header. v2.4 frame sizes are
+            // synchsafe like the tag size; v2.3 ones are plain.
             stream.Write(ID3EncodingToEncoding(ID3Encoding.Default).GetBytes(tag), 0, 4);
             byte[] fsize = BitConverter.GetBytes((uint)valueSize);
             Array.Reverse(fsize);
+            if (ver == ID3Version.ID3V2_4)
+            {
+                fsize = BitConverter.GetBytes(ID3Tag_FrameSizeToWrite(valueSize));
+            }
             stream.Write(fsize, 0, 4);
             stream.WriteByte(0x00);
             stream.WriteByte(0x00);
@@ -529,7 +534,7 @@ namespace DorteRa.Sound
         /// <param name="tag">対象のタグ名。</param>
         /// <param name="image">設定する画像。</param>
         /// <param name="enc">タグ名に使用する文字コード。</param>
-        private static void ID3Tag_WriteImageFrame(Stream stream, string tag, Image image, ID3Encoding enc)
+        private static void ID3Tag_WriteImageFrame(Stream stream, string tag, Image image, ID3Encoding enc, ID3Version ver)
         {
             if (stream == null)
             {
@@ -592,7 +597,7 @@ namespace DorteRa.Sound
             // 1000-byte image: 1 + 9 + 1 + 2 + 1000 = 1013.
             ID3Tag_WriteFrameHeader(stream,
                 tag,
-                ID3Tag_GetTextFrameSize(enc, sType) + 2 + ((int)ms.Length) - 10);
+                ID3Tag_GetTextFrameSize(enc, sType) + 2 + ((int)ms.Length) - 10, ver);
             switch (enc)
             {
                 case ID3Encoding.Default://Shift-JIS
@@ -634,7 +639,7 @@ namespace DorteRa.Sound
         /// <param name="tag">タグ名。</param>
         /// <param name="text">テキスト。</param>
         /// <param name="enc">文字コード。</param>
-        private void ID3Tag_WriteTextFrame(Stream stream, string tag, string text, ID3Encoding enc)
+        private void ID3Tag_WriteTextFrame(Stream stream, string tag, string text, ID3Encoding enc, ID3Version ver)
         {
             if (stream == null)
             {
@@ -659,7 +664,7 @@ namespace DorteRa.Sound
                 byte[] value = ID3EncodingToEncoding(enc).GetBytes(text);
                 // With Default encoding, "Song" gives a header size of 1 + 4 + 1 = 6: the encoding
                 // byte, the text and the terminator.
-                ID3Tag_WriteFrameHeader(stream, tag, ID3Tag_GetTextFrameSize(enc, text) - 10);
+                ID3Tag_WriteFrameHeader(stream, tag, ID3Tag_GetTextFrameSize(enc, text) - 10, ver);
                 switch (enc)
                 {
                     case ID3Encoding.Default: // shift-jis
@@ -698,7 +703,7 @@ namespace DorteRa.Sound
         /// <param name="tag">タグ名。</param>
         /// <param name="text">テキスト。</param>
         /// <param name="enc">文字コード。</param>
-        private void ID3Tag_WriteLanguageTextFrame(Stream stream, string tag, string text, ID3Encoding enc)
+        private void ID3Tag_WriteLanguageTextFrame(Stream stream, string tag, string text, ID3Encoding enc, ID3Version ver)
         {
             if (stream == null)
             {
@@ -718,7 +723,7 @@ namespace DorteRa.Sound
                 text = text.Replace("\r\n", "\n");
 
                 byte[] value = ID3EncodingToEncoding(enc).GetBytes(text);
-                ID3Tag_WriteFrameHeader(stream, tag, ID3Tag_GetLanguageTextFrameSize(enc, text) - 10);
+                ID3Tag_WriteFrameHeader(stream, tag, ID3Tag_GetLanguageTextFrameSize(enc, text) - 10, ver);
                 switch (enc)
                 {
                     case ID3Encoding.Default: // shift-jis

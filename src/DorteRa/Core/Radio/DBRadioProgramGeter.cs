@@ -354,7 +354,7 @@ namespace DorteRa.Core.Radio {
 							if (keyword.Length == 0) {
 								return new RadioProgram[0];
 							}
-							com.CommandText = @"SELECT Title,Personality,Comment,URL,Begin,End,ExpirationDate,ProgramID FROM Programs 
+							com.CommandText = @"SELECT Title,Personality,Comment,URL,Begin,End,ExpirationDate,ProgramID,Image,Mail FROM Programs 
                                                 WHERE (";
 
 							StringBuilder part = new StringBuilder();

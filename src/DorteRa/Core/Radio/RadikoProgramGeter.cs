@@ -345,7 +345,7 @@ namespace DorteRa.Core.Radio
                             // download below.
                             content = reference.Target as string;
                             foreach (var pair in new List<KeyValuePair<string, WeakReference>>(_cash)) {
-                                if (string.IsNullOrEmpty(pair.Value.ToString())) {
+                                if (string.IsNullOrEmpty(pair.Value.Target as string)) {
                                     _cash.Remove(pair.Key);
                                 }
                             }

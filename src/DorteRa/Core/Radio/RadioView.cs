@@ -1874,8 +1874,9 @@ namespace DorteRa.Core.Radio
         /// <summary>
         /// The search is limited to programmes in the window. With next, it takes the first
         /// programme starting at or after p; otherwise it scans backwards for the last programme
-        /// starting at or before p. When p is null or nothing matches, the first programme in the
-        /// window is returned.
+        /// starting at or before p. When p is null or nothing matches, the first programme scanned
+        /// is returned (the last in the window when scanning backwards), or null when the window
+        /// holds none.
         /// </summary>
         private RadioProgram GetNextProgram(RadioViewStation st, RadioProgram p, bool next)
         {
@@ -1909,7 +1910,7 @@ namespace DorteRa.Core.Radio
                     }
                 }
             }
-            return ss[0];
+            return ss.Length > 0 ? ss[0] : null;
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using DorteRa;
+using DorteRa.Core.HTML;
 
 namespace DorteRa.Core.Radio {
     /// <remarks>
@@ -254,6 +255,11 @@ namespace DorteRa.Core.Radio {
         }
 
         private void treeView_Station_AfterSelect(object sender, TreeViewEventArgs e) {
+            // A category's stations are fetched the first time it is selected; Reload fetches again.
+            var aNode = e.Node as CategoryTreeNode;
+            if (aNode != null && !aNode.StationLoaded && aNode.Nodes.Count == 0) {
+                this.LoadStation(aNode);
+            }
         }
 
         /// <summary>
@@ -360,6 +366,35 @@ namespace DorteRa.Core.Radio {
                 throw new ArgumentNullException("category");
             }
             var aList = new List<string>();
+            try {
+                // The listing page of today read as YahooProgramGeter reads it: the station headings
+                // ("station..." tags) that follow the "channel<count>" tag, up to that count.
+                var aHtml = new HTMLReader(YahooProgramGeter.GetPage(YahooProgramGeter.CreatePath(DateTime.Now, area, category, 5, 24)));
+                int aCount = 0;
+                while (aHtml.Read()) {
+                    var aClass = aHtml.State == HTMLReaderState.BeginTag ? aHtml.Attributes["class"] : null;
+                    if (aClass == null) {
+                        continue;
+                    }
+                    if (aCount == 0) {
+                        if (aClass.Value.StartsWith("channel")) {
+                            aCount = int.Parse(aClass.Value.Substring(7));
+                        }
+                    } else if (aClass.Value.ToLower().StartsWith("station")) {
+                        aList.Add(aHtml.ReadTagText());
+                        if (aList.Count >= aCount) {
+                            break;
+                        }
+                    }
+                }
+            } catch (RadioProgramGeterException) {
+                throw;
+            } catch (Exception e) {
+                throw new RadioProgramGeterException(e);
+            }
+            if (aList.Count == 0) {
+                throw new RadioProgramGeterException("局が存在しません。読み込めないHTMLの構造です。");
+            }
             return aList.ToArray();
         }
 

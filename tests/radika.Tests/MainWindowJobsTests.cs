@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using DorteRa.Core;
+using DorteRa.Scheduler;
+using WebSites;
+using Xunit;
+
+namespace radika.Tests
+{
+	/// <summary>Closes every open window, so it runs alone.</summary>
+	[CollectionDefinition("MainWindowJobs", DisableParallelization = true)]
+	public class MainWindowJobsCollection { }
+
+	/// <summary>
+	/// The main window's jobs: the action after the last schedule, the tray bindings, the update check.
+	/// </summary>
+	[Collection("MainWindowJobs")]
+	public class MainWindowJobsTests
+	{
+		/// <summary>Where the Win32 stand-in (stubs/win32) records the power requests.</summary>
+		static readonly string Win32Log = Path.Combine(Path.GetTempPath(), "radika-win32-" + Guid.NewGuid().ToString("N") + ".log");
+
+		static MainWindowJobsTests()
+		{
+			Environment.SetEnvironmentVariable("RADIKA_WIN32_LOG", Win32Log);
+		}
+
+		/// <summary>
+		/// A schedule's own action wins over the menu's (Non leaves it to the menu's); reboot and
+		/// shutdown reach ExitWindowsEx (EWX_REBOOT 2, EWX_POWEROFF 8), close closes the open windows.
+		/// </summary>
+		[Theory]
+		[InlineData(CompleteAction.Reboot, CompleteAction.Shutdown, "ExitWindowsEx 8")]
+		[InlineData(CompleteAction.Reboot, CompleteAction.Non, "ExitWindowsEx 2")]
+		[InlineData(CompleteAction.Non, CompleteAction.Close, null)]
+		public void CompleteAction_AfterTheLastSchedule_ReachesItsRequest(CompleteAction menu, CompleteAction schedule, string request)
+		{
+			bool closed = false;
+			var app = new RadikaApp { ScheduleCompleteAction = menu, CompleteActionCancelMinute = 1 };
+			var executing = new List<CompleteAction>();
+			app.ScheduleCompleteActionExecuting += (s, e) => executing.Add(e.Action);
+			using (var window = new Form())
+			{
+				window.FormClosed += (s, e) => closed = true;
+				window.Show();
+				var option = new RadikaScheduleOption { IsRecording = false, IsPlaying = false, CompleteAction = schedule };
+				lock (app.Scheduler.SyncRoot)
+					app.Scheduler.Items.Add(new RegisterSchedule(app.Scheduler, new OnesSchedule(DateTime.Now.AddSeconds(2), TimeSpan.FromSeconds(1)), 0, option));
+				app.Scheduler.Enabled = true;
+
+				Assert.True(SpinWait.SpinUntil(() =>
+				{
+					Application.DoEvents();
+					return request == null ? closed : File.Exists(Win32Log) && File.ReadAllLines(Win32Log).Contains(request);
+				}, 30000));
+				Assert.Equal(schedule != CompleteAction.Non ? schedule : menu, executing.Single());
+				app.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// The default tray bindings: a left double-click shows a hidden window and toggles play on
+		/// a shown one; a right double-click opens the guide.
+		/// </summary>
+		[Fact]
+		public void DefaultTrayBindings_RunTheirActions()
+		{
+			using (var icon = new NotifyIcon())
+			using (var form = new Form())
+			{
+				var manager = new KeyBindManager();
+				manager.Plugins.Add(new NotifyIconListenerPlugin(icon, NotifyIconEventFlag.LeftDoubleClick | NotifyIconEventFlag.RightDoubleClick, form));
+				foreach (string action in new[] { "Show", "Preview", "ShowProgram" })
+					manager.BindActions.Add(new KeyBindManager.BindAction(action, action, null));
+				foreach (KeyBindSetting o in new MySettings().KeyBind)
+					manager.KeyBinds.Add(new KeyBindManager.KeyBind(o.Action, o.TriggerID, o.TriggerParam) { Enabled = o.Enabled });
+				manager.Enabled = true;
+				var ran = new List<object>();
+				manager.KeyPressed += (s, e) => ran.Add(e.KeyBind.BindActionKey);
+				MethodInfo doubleClick = typeof(NotifyIcon).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic);
+
+				doubleClick.Invoke(icon, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
+				form.Show();
+				doubleClick.Invoke(icon, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
+				doubleClick.Invoke(icon, new object[] { new MouseEventArgs(MouseButtons.Right, 2, 0, 0, 0) });
+
+				Assert.Equal(new object[] { "Show", "Preview", "ShowProgram" }, ran);
+			}
+		}
+
+		/// <summary>The daily check reads the served version (newer than the program's) and its topics (Shift_JIS).</summary>
+		[Fact]
+		public void UpdateCheck_ReadsTheServedVersion()
+		{
+			WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", WebSitesServer.Start());
+			WebSitesServer.RadikaLatestVersion = "99.0.0.0";
+			using (var form = new RadikaForm())
+			{
+				typeof(RadikaForm).GetMethod("UpdateCheck", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
+				FieldInfo version = typeof(RadikaForm).GetField("_newVersion", BindingFlags.Instance | BindingFlags.NonPublic);
+				var topics = (List<string>)typeof(RadikaForm).GetField("_newTopics", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+
+				Assert.True(SpinWait.SpinUntil(() => version.GetValue(form) != null && topics.Count == WebSitesServer.RadikaLatestTopics.Length, 10000));
+				Assert.Equal("99.0.0.0", version.GetValue(form));
+				Assert.Equal(WebSitesServer.RadikaLatestTopics, topics);
+			}
+		}
+	}
+}
