@@ -118,6 +118,9 @@ namespace radika.Tests
 			string cache = Application.StartupPath + "\\simulradiostations.xml";
 			File.Delete(cache);
 			var list = new List<RadioStation>();
+			// The dialog's worker reports to the window's thread, as in the program (xunit's own context would run it elsewhere).
+			var previous = System.Threading.SynchronizationContext.Current;
+			System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 			try
 			{
 				Assert.Equal(DialogResult.OK, SimulRadioTunerDevicePlugin.ShowStationUpdateDialog(null, list));
@@ -125,6 +128,7 @@ namespace radika.Tests
 			}
 			finally
 			{
+				System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
 				File.Delete(cache);
 			}
 			return list;

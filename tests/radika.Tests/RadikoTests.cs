@@ -110,7 +110,14 @@ namespace radika.Tests
 			Assert.NotNull(Rtmp);
 			var list = new List<RadikoStation>();
 			int area = 0;
-			Assert.Equal(System.Windows.Forms.DialogResult.OK, RadikoTunerDevicePlugin.ShowStationUpdateDialog(null, list, ref area));
+			// The dialog's worker reports to the window's thread, as in the program (xunit's own context would run it elsewhere).
+			var previous = System.Threading.SynchronizationContext.Current;
+			System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+			try {
+				Assert.Equal(System.Windows.Forms.DialogResult.OK, RadikoTunerDevicePlugin.ShowStationUpdateDialog(null, list, ref area));
+			} finally {
+				System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
+			}
 			Assert.Equal(13, area);
 			Assert.Equal(WebSitesServer.RadikoAreas["JP13"].Select(x => x[0] + " " + x[1]), list.Select(x => x.ID + " " + x.Name));
 			Assert.All(list, x => Assert.EndsWith("/logo_large.png", x.ImageURL));
