@@ -661,6 +661,9 @@ namespace radika
 			// list is next built.
 			listView_Stations.SmallImageList.Images.Clear();
 			listView_Stations.SmallImageList.ImageSize = imgSize;
+			// With its handle made, the list copies each image as it is added, so the bitmaps below
+			// can be disposed at once (Mono otherwise keeps the disposed bitmaps to copy later).
+			listView_Stations.SmallImageList.Handle.ToString();
 
 			using (var img = new Bitmap(imgSize.Width, imgSize.Height))
 			{
