@@ -21,6 +21,26 @@ namespace Microsoft.DirectX.DirectSound
 			_blockAlign = Math.Max((int)format.BlockAlign, 1);
 		}
 
+		/// <summary>
+		/// A buffer takes 8- or 16-bit PCM whose sizes agree, and whole blocks of it.
+		/// </summary>
+		public static void CheckBuffer(WaveFormat format, int bufferBytes)
+		{
+			if (format.FormatTag != WaveFormatTag.Pcm ||
+				format.Channels <= 0 || format.SamplesPerSecond <= 0 ||
+				(format.BitsPerSample != 8 && format.BitsPerSample != 16) ||
+				format.BlockAlign != format.Channels * format.BitsPerSample / 8 ||
+				format.AverageBytesPerSecond != format.SamplesPerSecond * format.BlockAlign)
+			{
+				throw new DirectSoundException("DSERR_BADFORMAT");
+			}
+
+			if (bufferBytes < format.BlockAlign || bufferBytes % format.BlockAlign != 0)
+			{
+				throw new DirectSoundException("DSERR_INVALIDPARAM: BufferBytes");
+			}
+		}
+
 		public bool Running { get { return _watch.IsRunning; } }
 
 		/// <summary>

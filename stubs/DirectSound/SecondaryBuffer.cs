@@ -46,19 +46,7 @@ namespace Microsoft.DirectX.DirectSound
 			parent.CheckDisposed();
 
 			WaveFormat format = description.Format;
-			if (format.FormatTag != WaveFormatTag.Pcm ||
-				format.Channels <= 0 || format.SamplesPerSecond <= 0 ||
-				(format.BitsPerSample != 8 && format.BitsPerSample != 16) ||
-				format.BlockAlign != format.Channels * format.BitsPerSample / 8 ||
-				format.AverageBytesPerSecond != format.SamplesPerSecond * format.BlockAlign)
-			{
-				throw new DirectSoundException("DSERR_BADFORMAT");
-			}
-
-			if (description.BufferBytes < format.BlockAlign || description.BufferBytes % format.BlockAlign != 0)
-			{
-				throw new DirectSoundException("DSERR_INVALIDPARAM: BufferBytes");
-			}
+			PcmClock.CheckBuffer(format, description.BufferBytes);
 
 			_description = description;
 			_format = format;
