@@ -94,6 +94,44 @@ namespace radika.Tests
 			}
 		}
 
+		/// <summary>
+		/// While a schedule is about to start, the window refuses the end of the session and a suspend (WndProc)
+		/// and sets the action after the last schedule to the one its settings give for each.
+		/// </summary>
+		[Fact]
+		public void EndOfSessionAndSuspend_AreRefusedWhileAScheduleIsPending()
+		{
+			RadikaApp shared = RadikoTunerDevicePlugin.App;     // form.App makes its app the tuners' shared one; the earlier one is put back
+			using (var form = new RadikaForm())
+			{
+				RadikaApp app = form.App;
+				RadikoTunerDevicePlugin.App = shared;
+				app.SuspendMarginSecond = 60;
+				app.MarginSecond = 30;
+				lock (app.Scheduler.SyncRoot)
+					app.Scheduler.Items.Add(new RegisterSchedule(app.Scheduler, new OnesSchedule(DateTime.Now.AddSeconds(60), TimeSpan.FromMinutes(1)), 0, new RadikaScheduleOption()));
+				app.Scheduler.Enabled = true;
+				Assert.True(SpinWait.SpinUntil(() => !app.IsSuspendable, 10000));
+				MethodInfo wndProc = typeof(RadikaForm).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+				Func<int, IntPtr> send = msg =>
+				{
+					Message m = Message.Create(form.Handle, msg, IntPtr.Zero, IntPtr.Zero);
+					m.Result = new IntPtr(1);
+					var args = new object[] { m };
+					wndProc.Invoke(form, args);
+					return ((Message)args[0]).Result;
+				};
+
+				app.ScheduleCompleteAction = CompleteAction.Non;
+				Assert.Equal(IntPtr.Zero, send(0x0011));     // WM_QUERYENDSESSION
+				Assert.Equal((int)form.Settings.ShutdownAutoSet, (int)app.ScheduleCompleteAction);
+				app.ScheduleCompleteAction = CompleteAction.Non;
+				Assert.Equal(new IntPtr(0x424D5144), send(0x0218));     // WM_POWERBROADCAST, PBT_APMQUERYSUSPEND: BROADCAST_QUERY_DENY
+				Assert.Equal((int)form.Settings.SuspendAutoSet, (int)app.ScheduleCompleteAction);
+				app.Dispose();
+			}
+		}
+
 		/// <summary>The daily check reads the served version (newer than the program's) and its topics (Shift_JIS).</summary>
 		[Fact]
 		public void UpdateCheck_ReadsTheServedVersion()
