@@ -211,6 +211,23 @@ namespace radika.Tests
 		}
 
 		/// <summary>
+		/// A plug-in's property page stays usable in the schedule dialog while the dialog is modal (Mono's
+		/// ShowDialog disables every other open form, the embedded page too).
+		/// </summary>
+		[Fact]
+		public void PropertyPage_StaysEnabledInTheModalScheduleDialog()
+		{
+			using (var dialog = new SchedulePluginDialog(new RadikaApp()))
+			{
+				Form page = new WeeklySchedulePlugin().CreatePropertyPage(dialog.PluginEditArea);
+				bool enabled = false;
+				dialog.Shown += (s, e) => dialog.BeginInvoke(new MethodInvoker(() => { enabled = page.Enabled; dialog.DialogResult = DialogResult.Cancel; }));
+				dialog.ShowDialog();
+				Assert.True(enabled);
+			}
+		}
+
+		/// <summary>
 		/// Two keyword schedules find one program. The lower one starts first; when the higher one
 		/// comes, NoCancel keeps the started one and drops the newcomer, ActiveCancel stops the
 		/// started lower one for the higher one.

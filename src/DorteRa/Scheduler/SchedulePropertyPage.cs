@@ -63,6 +63,19 @@ namespace DorteRa.Scheduler
 		}
 
 		/// <summary>
+		/// Monoのフォームは表示中のすべてのフォームを無効にするので、ShowDialogではダイアログの中のこのページも無効になる。
+		/// 埋め込まれたページは親の状態に従う
+		/// </summary>
+		protected override void OnEnabledChanged(EventArgs e)
+		{
+			base.OnEnabledChanged(e);
+			if (!Enabled && !TopLevel && Parent != null && Parent.Enabled)
+			{
+				Enabled = true;
+			}
+		}
+
+		/// <summary>
 		/// 見出しのラベル
 		/// </summary>
 		protected static Label CreateLabel(string text)
