@@ -196,6 +196,8 @@ namespace radika
             timer_Level.Stop();
             timer_Sub.Stop();
             App.Dispose();
+            // Hidden before the process ends: Mono's tray icon otherwise redraws from its finalizer at shutdown.
+            notifyIcon_Main.Visible = false;
         }
 
         private void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
