@@ -95,6 +95,35 @@ namespace radika.Tests
 		}
 
 		/// <summary>
+		/// A binding on a single click runs on the clicks after a double click too (the release that ends
+		/// the double click is no click of its own), as the tray icon raises them.
+		/// </summary>
+		[Fact]
+		public void ClickBinding_RunsAfterADoubleClick()
+		{
+			using (var icon = new NotifyIcon())
+			{
+				var manager = new KeyBindManager();
+				manager.Plugins.Add(new NotifyIconListenerPlugin(icon, NotifyIconEventFlag.LeftClick | NotifyIconEventFlag.LeftDoubleClick, null));
+				manager.BindActions.Add(new KeyBindManager.BindAction("VolumeDown", "VolumeDown", null));
+				manager.KeyBinds.Add(new KeyBindManager.KeyBind("VolumeDown", NotifyIconListenerPlugin.ListenerPluginGuid, "LeftClick"));
+				manager.Enabled = true;
+				int ran = 0;
+				manager.KeyPressed += (s, e) => ran++;
+				var left = new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0);
+				Action<string, object> raise = (name, args) => typeof(NotifyIcon).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(icon, new[] { args });
+
+				raise("OnMouseUp", left);     // a click
+				raise("OnDoubleClick", EventArgs.Empty);     // a double click and its release
+				raise("OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+				raise("OnMouseUp", left);
+				raise("OnMouseUp", left);     // a click
+
+				Assert.Equal(2, ran);
+			}
+		}
+
+		/// <summary>
 		/// While a schedule is about to start, the window refuses the end of the session and a suspend (WndProc)
 		/// and sets the action after the last schedule to the one its settings give for each.
 		/// </summary>

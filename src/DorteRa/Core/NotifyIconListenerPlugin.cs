@@ -62,6 +62,7 @@ namespace DorteRa.Core
 		NotifyIcon _notifyIcon;
 		NotifyIconEventFlag _flags;
 		Form _form;
+		bool _afterDoubleClick;
 
 		/// <summary>
 		/// 入力があったときに発生する
@@ -80,7 +81,7 @@ namespace DorteRa.Core
 			this._notifyIcon = notifyIcon;
 			this._flags = flags;
 			this._form = form;
-			this._notifyIcon.MouseClick += this.notifyIcon_MouseClick;
+			this._notifyIcon.MouseUp += this.notifyIcon_MouseUp;
 			this._notifyIcon.MouseDoubleClick += this.notifyIcon_MouseDoubleClick;
 		}
 
@@ -201,13 +202,23 @@ namespace DorteRa.Core
 			}
 		}
 
-		void notifyIcon_MouseClick(object sender, MouseEventArgs e)
+		/// <summary>
+		/// A release is a click unless it ends a double click. Counted here rather than taken from MouseClick:
+		/// Mono's NotifyIcon raises no MouseClick at all once it has been double-clicked.
+		/// </summary>
+		void notifyIcon_MouseUp(object sender, MouseEventArgs e)
 		{
+			if (this._afterDoubleClick)
+			{
+				this._afterDoubleClick = false;
+				return;
+			}
 			this.OnClick(ToFlag(e.Button, false));
 		}
 
 		void notifyIcon_MouseDoubleClick(object sender, MouseEventArgs e)
 		{
+			this._afterDoubleClick = true;
 			this.OnClick(ToFlag(e.Button, true));
 		}
 
@@ -235,7 +246,7 @@ namespace DorteRa.Core
 		{
 			if (this._notifyIcon != null)
 			{
-				this._notifyIcon.MouseClick -= this.notifyIcon_MouseClick;
+				this._notifyIcon.MouseUp -= this.notifyIcon_MouseUp;
 				this._notifyIcon.MouseDoubleClick -= this.notifyIcon_MouseDoubleClick;
 				this._notifyIcon = null;
 			}
