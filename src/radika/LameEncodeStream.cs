@@ -196,19 +196,8 @@ namespace radika
 
 		#region Stream
 
-		public override bool CanRead { get { return false; } }
-		public override bool CanSeek { get { return false; } }
 		public override bool CanWrite { get { return _stream != null; } }
 		public override void Flush() { if (_stream != null) _stream.Flush(); }
-		public override long Length { get { throw new NotSupportedException(); } }
-		public override long Position
-		{
-			get { throw new NotSupportedException(); }
-			set { throw new NotSupportedException(); }
-		}
-		public override int Read(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
-		public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
-		public override void SetLength(long value) { throw new NotSupportedException(); }
 
 		#endregion
 	}

@@ -488,18 +488,7 @@ namespace radika
 
             public override void InitializeFormat(int samplerate, short channels, short bit)
             {
-                if (samplerate <= 0)
-                {
-                    throw new ArgumentOutOfRangeException("samplerate");
-                }
-                if (channels <= 0)
-                {
-                    throw new ArgumentOutOfRangeException("channels");
-                }
-                if (bit <= 0)
-                {
-                    throw new ArgumentOutOfRangeException("bit");
-                }
+                CheckFormat(samplerate, channels, bit);
                 _task.PrepareOutput(samplerate, channels, bit);
                 _samplerate = samplerate;
                 _channels = channels;
@@ -516,35 +505,10 @@ namespace radika
                 _task.WriteOutput(buffer, offset, count);
             }
 
-            public override bool CanRead { get { return false; } }
-            public override bool CanSeek { get { return false; } }
             public override bool CanWrite { get { return true; } }
 
             public override void Flush()
             {
-            }
-
-            public override long Length { get { throw new NotSupportedException(); } }
-
-            public override long Position
-            {
-                get { throw new NotSupportedException(); }
-                set { throw new NotSupportedException(); }
-            }
-
-            public override int Read(byte[] buffer, int offset, int count)
-            {
-                throw new NotSupportedException();
-            }
-
-            public override long Seek(long offset, SeekOrigin origin)
-            {
-                throw new NotSupportedException();
-            }
-
-            public override void SetLength(long value)
-            {
-                throw new NotSupportedException();
             }
         }
     }

@@ -86,20 +86,7 @@ namespace DorteRa.Sound
 		/// </summary>
 		public override void InitializeFormat(int samplerate, short channels, short bit)
 		{
-			if (samplerate <= 0)
-			{
-				throw new ArgumentOutOfRangeException("samplerate");
-			}
-
-			if (channels <= 0)
-			{
-				throw new ArgumentOutOfRangeException("channels");
-			}
-
-			if (bit <= 0)
-			{
-				throw new ArgumentOutOfRangeException("bit");
-			}
+			CheckFormat(samplerate, channels, bit);
 
 			lock (Stream_Guard)
 			{
@@ -167,8 +154,6 @@ namespace DorteRa.Sound
 
 		#region Stream
 
-		public override bool CanRead { get { return false; } }
-		public override bool CanSeek { get { return false; } }
 		public override bool CanWrite { get { return !_disposed; } }
 
 		public override void Flush()
@@ -177,29 +162,6 @@ namespace DorteRa.Sound
 			{
 				BaseStream.Flush();
 			}
-		}
-
-		public override long Length { get { throw new NotSupportedException(); } }
-
-		public override long Position
-		{
-			get { throw new NotSupportedException(); }
-			set { throw new NotSupportedException(); }
-		}
-
-		public override int Read(byte[] buffer, int offset, int count)
-		{
-			throw new NotSupportedException();
-		}
-
-		public override long Seek(long offset, SeekOrigin origin)
-		{
-			throw new NotSupportedException();
-		}
-
-		public override void SetLength(long value)
-		{
-			throw new NotSupportedException();
 		}
 
 		protected override void Dispose(bool disposing)

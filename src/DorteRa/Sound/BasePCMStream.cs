@@ -60,5 +60,57 @@ namespace DorteRa.Sound
 				"PCMフォーマットが一致しません。({0}Hz {1}bit {2}ch)",
 				samplerate, bit, channels));
 		}
+
+		/// <summary>
+		/// Throws ArgumentOutOfRangeException unless the samplerate, channels and bit are all positive.
+		/// </summary>
+		protected static void CheckFormat(int samplerate, short channels, short bit)
+		{
+			if (samplerate <= 0)
+			{
+				throw new ArgumentOutOfRangeException("samplerate");
+			}
+
+			if (channels <= 0)
+			{
+				throw new ArgumentOutOfRangeException("channels");
+			}
+
+			if (bit <= 0)
+			{
+				throw new ArgumentOutOfRangeException("bit");
+			}
+		}
+
+		#region Stream
+
+		// PCM is written to these streams; one that can be read or sought overrides these.
+
+		public override bool CanRead { get { return false; } }
+		public override bool CanSeek { get { return false; } }
+		public override long Length { get { throw new NotSupportedException(); } }
+
+		public override long Position
+		{
+			get { throw new NotSupportedException(); }
+			set { throw new NotSupportedException(); }
+		}
+
+		public override int Read(byte[] buffer, int offset, int count)
+		{
+			throw new NotSupportedException();
+		}
+
+		public override long Seek(long offset, SeekOrigin origin)
+		{
+			throw new NotSupportedException();
+		}
+
+		public override void SetLength(long value)
+		{
+			throw new NotSupportedException();
+		}
+
+		#endregion
 	}
 }
