@@ -5,7 +5,8 @@
 #   reach the tuners through the data the web stand-in serves;
 # - a Mono registry holding the .NET Framework 3.5 keys that the start-up check reads;
 # - a first-run Setting.xml with LastVersion set, copied beside the program when none is there;
-# - an X display from xvfb-run when none is set.
+# - an X display from xvfb-run when none is set;
+# - the culture the program is written for (ja-JP), through LANG.
 set -eu
 root="$(cd "$(dirname "$0")/.." && pwd)"
 out="$root/src/radika/bin/Debug/net48"
@@ -18,6 +19,6 @@ mono "$root/stubs/RtmpServer/bin/Debug/net48/RtmpServer.exe" "${RADIKA_RTMP_PORT
 mono "$root/stubs/RTSPServer/bin/Debug/net48/RTSPServer.exe" "${RADIKA_RTSP_PORT:-8554}" & rtsp=$!
 mono "$root/stubs/WebSites/bin/Debug/net48/WebSites.exe" "$port" & web=$!
 trap 'kill $web $rtmp $rtsp 2>/dev/null' EXIT
-export http_proxy="http://127.0.0.1:$port/" MONO_IOMAP=all MONO_REGISTRY_PATH="$out/registry"
+export LANG=ja_JP.UTF-8 http_proxy="http://127.0.0.1:$port/" MONO_IOMAP=all MONO_REGISTRY_PATH="$out/registry"
 cd "$out"
 if [ -n "${DISPLAY:-}" ]; then mono radika.exe "$@"; else xvfb-run -a mono radika.exe "$@"; fi
