@@ -144,6 +144,8 @@ namespace radika
 
 		private void InitializeComponent()
 		{
+			// The size is set first: the anchored controls below keep their distances to this client area.
+			ClientSize = new Size(522, 12 + 4 * 28 + 230 + 35);
 			int y = 12;
 			Func<string, Control, Control> row = (label, control) =>
 			{
@@ -192,7 +194,6 @@ namespace radika
 			AcceptButton = ok;
 			CancelButton = cancel;
 
-			ClientSize = new Size(522, y + 35);
 			FormBorderStyle = FormBorderStyle.Sizable;
 			MaximizeBox = false;
 			MinimizeBox = false;

@@ -38,8 +38,7 @@ namespace radika
 			MinimizeBox = false;
 			ShowInTaskbar = false;
 			StartPosition = FormStartPosition.CenterParent;
-			AutoSize = true;
-			AutoSizeMode = AutoSizeMode.GrowAndShrink;
+			ClientSize = new Size(360, 330);
 
 			AddRow("ビットレート", _bitrate);
 			AddRow("ステレオモード", _stereoMode);

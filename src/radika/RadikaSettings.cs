@@ -16,7 +16,9 @@ namespace radika
         public RadikaAppSettings()
         {
             Stations = new RadikaStationSetting[0];
-            Tuners = new RadikaTunerSetting[0];
+            // First start: the network tuners that the station wizard hands its Hukkou and NHK stations to.
+            Tuners = new ITunerDevicePlugin[] { new RadikoTunerDevicePlugin(), new HukkouRadikoTunerDevicePlugin(), new NHKTunerSmartFonDevicePlugin(), new SimulRadioTunerDevicePlugin() }
+                .Select(x => new RadikaTunerSetting(x)).ToArray();
         }
 
         public RadikaStationSetting[] Stations { get; set; }

@@ -640,6 +640,7 @@ namespace radika
 					UpdateScheduleListView();
 					break;
 			}
+			UpdateRadioViewSchedules();
 			return;
 		}
 

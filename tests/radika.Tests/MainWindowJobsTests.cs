@@ -83,12 +83,17 @@ namespace radika.Tests
 				manager.Enabled = true;
 				var ran = new List<object>();
 				manager.KeyPressed += (s, e) => ran.Add(e.KeyBind.BindActionKey);
-				MethodInfo doubleClick = typeof(NotifyIcon).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic);
+				// As Mono's tray icon raises them: the button pressed, then a double click that always says Left.
+				Action<MouseButtons> doubleClick = button =>
+				{
+					typeof(NotifyIcon).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(icon, new object[] { new MouseEventArgs(button, 1, 0, 0, 0) });
+					typeof(NotifyIcon).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(icon, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
+				};
 
-				doubleClick.Invoke(icon, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
+				doubleClick(MouseButtons.Left);
 				form.Show();
-				doubleClick.Invoke(icon, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
-				doubleClick.Invoke(icon, new object[] { new MouseEventArgs(MouseButtons.Right, 2, 0, 0, 0) });
+				doubleClick(MouseButtons.Left);
+				doubleClick(MouseButtons.Right);
 
 				Assert.Equal(new object[] { "Show", "Preview", "ShowProgram" }, ran);
 			}
@@ -159,6 +164,65 @@ namespace radika.Tests
 				Assert.Equal((int)form.Settings.SuspendAutoSet, (int)app.ScheduleCompleteAction);
 				app.Dispose();
 			}
+		}
+
+		/// <summary>
+		/// The guide shows each schedule's instances as reservations in their station's column, and follows the
+		/// schedule list.
+		/// </summary>
+		[Fact]
+		public void Guide_ShowsTheSchedulesAsReservations()
+		{
+			RadikaApp shared = RadikoTunerDevicePlugin.App;
+			using (var form = new RadikaForm())
+			{
+				RadikaApp app = form.App;
+				RadikoTunerDevicePlugin.App = shared;
+				var station = new RadikaStation("ガイド局", "GUIDE");
+				lock (app.Stations)
+					app.Stations.Add(station);
+				Func<RegisterSchedule> add = () =>
+				{
+					var reg = new RegisterSchedule(app.Scheduler, new OnesSchedule(DateTime.Today.AddDays(1).AddHours(10), TimeSpan.FromHours(1)), 0, new RadikaScheduleOption { Station = "ガイド局" });
+					reg.Update();
+					lock (app.Scheduler.SyncRoot)
+						app.Scheduler.Items.Add(reg);
+					return reg;
+				};
+				Func<string, object> call = name => typeof(RadikaForm).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(form, null);
+
+				RegisterSchedule first = add();
+				call("ShowRadioWindow");
+				var window = (DorteRa.Core.Radio.RadioWindow)typeof(RadikaForm).GetField("_radioWindow", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+				var shown = window.RadioView.Schedules.Single();
+				Assert.Same(first, shown.Tag);
+				Assert.Equal(station.Station.StationKey, shown.StationKey);
+				Assert.Equal(first.InstanceList[0].ScheduleTime, shown.Begin);
+
+				add();
+				call("UpdateRadioViewSchedules");     // as the main timer does every second
+				Assert.Equal(2, window.RadioView.Schedules.Count);
+				window.Close();
+				app.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// With no RadikaSetting.xml, the program starts with the network tuners: the station wizard hands
+		/// an NHK station's ID to the NHK tuner, and Radiko comes first.
+		/// </summary>
+		[Fact]
+		public void FirstStart_HasTheNetworkTuners()
+		{
+			File.Delete(Path.Combine(Application.StartupPath, "RadikaSetting.xml"));
+			var app = new RadikaApp();
+			app.Load();
+			ITunerDevicePlugin[] tuners = app.TunerDevices.ToArray();
+			new InitializeWizard_UpdateStation_Page.Staion { Name = "NHK-FM", ID = "FM" }.CreateStation(InitializeWizard_UpdateStation_Page.StationMode.NHK, tuners);
+
+			Assert.IsType<RadikoTunerDevicePlugin>(tuners[0]);
+			Assert.Equal("FM", tuners.OfType<BaseNHKTunerDevicePlugin>().Single().GetStationID("NHK-FM"));
+			app.Dispose();
 		}
 
 		/// <summary>The daily check reads the served version (newer than the program's) and its topics (Shift_JIS).</summary>

@@ -63,6 +63,7 @@ namespace DorteRa.Core
 		NotifyIconEventFlag _flags;
 		Form _form;
 		bool _afterDoubleClick;
+		MouseButtons _downButton;
 
 		/// <summary>
 		/// 入力があったときに発生する
@@ -81,6 +82,7 @@ namespace DorteRa.Core
 			this._notifyIcon = notifyIcon;
 			this._flags = flags;
 			this._form = form;
+			this._notifyIcon.MouseDown += this.notifyIcon_MouseDown;
 			this._notifyIcon.MouseUp += this.notifyIcon_MouseUp;
 			this._notifyIcon.MouseDoubleClick += this.notifyIcon_MouseDoubleClick;
 		}
@@ -216,10 +218,18 @@ namespace DorteRa.Core
 			this.OnClick(ToFlag(e.Button, false));
 		}
 
+		void notifyIcon_MouseDown(object sender, MouseEventArgs e)
+		{
+			this._downButton = e.Button;
+		}
+
+		/// <summary>
+		/// The button is the one pressed last: Mono's NotifyIcon reports Left for every double click.
+		/// </summary>
 		void notifyIcon_MouseDoubleClick(object sender, MouseEventArgs e)
 		{
 			this._afterDoubleClick = true;
-			this.OnClick(ToFlag(e.Button, true));
+			this.OnClick(ToFlag(this._downButton, true));
 		}
 
 		void OnClick(NotifyIconEventFlag flag)
@@ -246,6 +256,7 @@ namespace DorteRa.Core
 		{
 			if (this._notifyIcon != null)
 			{
+				this._notifyIcon.MouseDown -= this.notifyIcon_MouseDown;
 				this._notifyIcon.MouseUp -= this.notifyIcon_MouseUp;
 				this._notifyIcon.MouseDoubleClick -= this.notifyIcon_MouseDoubleClick;
 				this._notifyIcon = null;
