@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
 using DorteRa.Core;
 using DorteRa.Sound;
-using HID;
 using Xunit;
 
 namespace radika.Tests
@@ -13,9 +13,18 @@ namespace radika.Tests
 	/// </summary>
 	public class CaptureTunerTests
 	{
+		// The HID stand-in writes each report it is sent here: "path feature|output" and the bytes in hex.
+		static readonly string Log = Path.GetTempFileName();
+
+		static CaptureTunerTests()
+		{
+			Environment.SetEnvironmentVariable("RADIKA_HID_LOG", Log);
+		}
+
 		static byte[] LastReport(string path, int length)
 		{
-			return HidDeviceList.Reports.Last(r => r.Path == path).Data.Take(length).ToArray();
+			var line = File.ReadAllLines(Log).Last(l => l.StartsWith(path + " "));
+			return line.Split(' ').Skip(2).Take(length).Select(b => Convert.ToByte(b, 16)).ToArray();
 		}
 
 		[Fact]
