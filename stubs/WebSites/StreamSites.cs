@@ -1,6 +1,7 @@
 // The streaming sites of the stand-in: NHK's stream configuration (www5.nhk.or.jp config.xml), its
-// HTTP Live Streaming playlists and MPEG-TS segments (AAC tone made once with ffmpeg, served as a
-// live window that moves every 2 s), and the simul-radio station list (www.simulradio.jp), whose
+// HTTP Live Streaming playlists and MPEG-TS segments (an 8 s AAC tone made once with ffmpeg, cut into
+// four segments that together last four 2 s slots, served looped as a live window that moves every
+// 2 s), and the simul-radio station list (www.simulradio.jp), whose
 // stream addresses point at the RTSP stand-in (stubs/RTSPServer) on this machine.
 using System;
 using System.Collections.Generic;
@@ -65,7 +66,11 @@ namespace WebSites
 			return new SiteReply { ContentType = "video/MP2T", Body = segments[n % segments.Length] };
 		}
 
-		/// <summary>The TS segments of a 12-second AAC tone, made with ffmpeg on first use.</summary>
+		/// <summary>
+		/// The TS segments of an 8-second AAC tone, made with ffmpeg on first use. ffmpeg cuts at the first
+		/// frame from each 2 s mark: 94, 94, 94 and 93 frames of 1024 samples at 48 kHz, 8 s together. Segments
+		/// 4 to 7 of a 17 s tone are kept: past the encoder's priming frame, they loop seamlessly (8 s of 660 Hz).
+		/// </summary>
 		public static byte[][] ToneSegments()
 		{
 			lock (_segmentsLock)
@@ -73,7 +78,7 @@ namespace WebSites
 				if (_segments != null) return _segments;
 				string dir = Path.Combine(Path.GetTempPath(), "websites-standin-nhk-" + Process.GetCurrentProcess().Id);
 				Directory.CreateDirectory(dir);
-				var psi = new ProcessStartInfo("ffmpeg", "-hide_banner -loglevel error -y -f lavfi -i sine=frequency=660:duration=12 -ac 2 -ar 48000 -c:a aac -b:a 64k "
+				var psi = new ProcessStartInfo("ffmpeg", "-hide_banner -loglevel error -y -f lavfi -i sine=frequency=660:duration=17 -ac 2 -ar 48000 -c:a aac -b:a 64k "
 					+ "-f segment -segment_time " + SegmentSeconds + " -segment_format mpegts \"" + Path.Combine(dir, "seg%d.ts") + "\"")
 				{
 					UseShellExecute = false,
@@ -84,12 +89,11 @@ namespace WebSites
 					if (p.ExitCode != 0) throw new InvalidOperationException("ffmpeg failed: " + p.ExitCode);
 				}
 				var list = new List<byte[]>();
-				for (int i = 0; File.Exists(Path.Combine(dir, "seg" + i + ".ts")); i++)
+				for (int i = 4; i < 8; i++)
 				{
 					list.Add(File.ReadAllBytes(Path.Combine(dir, "seg" + i + ".ts")));
 				}
 				Directory.Delete(dir, true);
-				if (list.Count == 0) throw new InvalidOperationException("ffmpeg made no segments");
 				return _segments = list.ToArray();
 			}
 		}
