@@ -5,7 +5,8 @@
 // SETUP gives interleaved channels 0-1 and an ssrc, PLAY starts RTP packets ($ ch len + RTP header +
 // 4-byte ASF payload-format header + one ASF data packet), GET_PARAMETER keeps the session alive.
 // Every path serves the same stream. The media is a tone made once with ffmpeg (WMA v2, 60 s),
-// looped; RTP timestamps (ms) keep rising across loops.
+// looped; RTP timestamps (ms) keep rising across loops. Each data packet's Duration is set to the
+// time to the next packet's send time (ffmpeg writes less), the last's to the end of the loop.
 // Start: mono RTSPServer.exe [port] (default 8554), or RtspServer.Start(port) in-process.
 using System;
 using System.Collections.Generic;
@@ -151,10 +152,12 @@ namespace RTSPServer
 			{
 				byte[] packet = Slice(file, pos, packetSize);
 				Packets.Add(packet);
-				SendTimes.Add(SendTime(packet));
+				SendTimes.Add(BitConverter.ToUInt32(packet, SendTimeOffset(packet)));
 			}
 			if (Packets.Count == 0) throw new InvalidDataException("no data packets");
 			Duration = SendTimes[SendTimes.Count - 1] + 100;
+			for (int i = 0; i < Packets.Count; i++)
+				Array.Copy(BitConverter.GetBytes((ushort)((i + 1 < Packets.Count ? SendTimes[i + 1] : Duration) - SendTimes[i])), 0, Packets[i], SendTimeOffset(Packets[i]) + 4, 2);
 		}
 
 		static byte[] ExtendedStreamPropertiesObject(int streamNumber, int packetSize)
@@ -171,15 +174,15 @@ namespace RTSPServer
 			return b;
 		}
 
-		/// <summary>The send time of a data packet (payload parsing information).</summary>
-		static uint SendTime(byte[] p)
+		/// <summary>Where a data packet's send time is (payload parsing information); its Duration follows.</summary>
+		static int SendTimeOffset(byte[] p)
 		{
 			int pos = 0;
 			if ((p[0] & 0x80) != 0) pos = 1 + (p[0] & 0x0F);
 			byte lengthTypes = p[pos];
 			pos += 2;
 			pos += FieldSize(lengthTypes >> 5) + FieldSize(lengthTypes >> 1) + FieldSize(lengthTypes >> 3);
-			return BitConverter.ToUInt32(p, pos);
+			return pos;
 		}
 
 		static int FieldSize(int bits)

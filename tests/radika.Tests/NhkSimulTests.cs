@@ -52,7 +52,7 @@ namespace radika.Tests
 
 		static string Probe(string file)
 		{
-			var psi = new ProcessStartInfo("ffprobe", "-v error -show_entries stream=codec_name:format=duration -of default=nw=1 \"" + file + "\"")
+			var psi = new ProcessStartInfo("ffprobe", "-v error -count_frames -show_entries stream=codec_name,nb_read_frames:format=duration -of default=nw=1 \"" + file + "\"")
 			{
 				UseShellExecute = false,
 				RedirectStandardOutput = true,
@@ -65,10 +65,10 @@ namespace radika.Tests
 			}
 		}
 
-		static double Duration(string probe)
+		static double Number(string probe, string key)
 		{
-			string line = probe.Split('\n').First(x => x.StartsWith("duration="));
-			return double.Parse(line.Substring(9), System.Globalization.CultureInfo.InvariantCulture);
+			string line = probe.Split('\n').First(x => x.StartsWith(key + "="));
+			return double.Parse(line.Substring(key.Length + 1), System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		static ITunerDevice Device(ITunerDevicePlugin plugin, string station)
@@ -104,7 +104,7 @@ namespace radika.Tests
 			{
 				string probe = Probe(file);
 				Assert.Contains("codec_name=aac", probe);
-				Assert.InRange(Duration(probe), 2.5, 30);
+				Assert.InRange(Number(probe, "duration"), 2.5, 30);
 			}
 			finally
 			{
@@ -167,7 +167,11 @@ namespace radika.Tests
 			{
 				string probe = Probe(file);
 				Assert.Contains("codec_name=wmav2", probe);
-				Assert.InRange(Duration(probe), 2.5, 30);
+				Assert.InRange(Number(probe, "duration"), 2.5, 30);
+				// The header's duration, the packets' Duration fields added up, matches the decoded audio (frames of
+				// 2048 samples at 44.1 kHz) but for the last packet's, which the writer leaves out (about 0.37 s).
+				double decoded = Number(probe, "nb_read_frames") * 2048 / 44100;
+				Assert.InRange(Number(probe, "duration"), decoded - 0.5, decoded);
 			}
 			finally
 			{
