@@ -486,13 +486,5 @@ namespace radika
             Message = string.Format("{0}秒後に再接続します。({1}/{2})", App.RetryIntervalSeconds, failures, App.MaxRetry);
             return !WaitStop(App.RetryIntervalSeconds * 1000);
         }
-
-        /// <summary>
-        /// 接続をやり直す失敗か。Stop後の例外は失敗にしない
-        /// </summary>
-        protected static bool IsConnectionError(Exception ex)
-        {
-            return ex is CheckedException || ex is IOException;
-        }
     }
 }

@@ -22,18 +22,11 @@ namespace RtmpServer
 		/// <summary>Audio sent at once after play (ms); the rest follows in real time.</summary>
 		public int BurstMilliSeconds = 1000;
 
-		int _connections, _plays, _acks;
-		long _lastAck;
+		int _acks;
 		readonly List<string> _connectArgs = new List<string>();
 
-		/// <summary>Clients that opened a connection so far.</summary>
-		public int Connections { get { return _connections; } }
-		/// <summary>Clients that started to play.</summary>
-		public int Plays { get { return _plays; } }
 		/// <summary>Acknowledgement messages received.</summary>
 		public int Acknowledgements { get { return _acks; } }
-		/// <summary>The sequence number of the last acknowledgement.</summary>
-		public long LastAcknowledged { get { return Interlocked.Read(ref _lastAck); } }
 		/// <summary>Strings passed after the command object of the last connect.</summary>
 		public string[] ConnectArgs { get { lock (_connectArgs) return _connectArgs.ToArray(); } }
 
@@ -130,7 +123,6 @@ namespace RtmpServer
 		void Serve(Stream stream, IDisposable owner)
 		{
 			var c = new Conn { Stream = stream };
-			Interlocked.Increment(ref _connections);
 			try
 			{
 				// handshake: C0 C1 in; S0 S1 S2 (S2 = C1) out; C2 in
@@ -149,7 +141,7 @@ namespace RtmpServer
 					switch (type)
 					{
 						case 1: c.InChunkSize = (int)BE(body, 0, 4); break;
-						case 3: Interlocked.Increment(ref _acks); Interlocked.Exchange(ref _lastAck, BE(body, 0, 4)); break;
+						case 3: Interlocked.Increment(ref _acks); break;
 						case 20: OnCommand(c, body); break;
 					}
 				}
@@ -336,7 +328,6 @@ namespace RtmpServer
 					Write(c, 3, 20, 0, 0, Amf.Write("_result", txn, null, 1.0));
 					break;
 				case "play":
-					Interlocked.Increment(ref _plays);
 					Write(c, 5, 20, 1, 0, Amf.Write("onStatus", 0.0, null, new Dictionary<string, object> { { "level", "status" }, { "code", "NetStream.Play.Reset" } }));
 					Write(c, 5, 20, 1, 0, Amf.Write("onStatus", 0.0, null, new Dictionary<string, object> { { "level", "status" }, { "code", "NetStream.Play.Start" } }));
 					var t = new Thread(() => StreamAudio(c)) { IsBackground = true };

@@ -39,43 +39,6 @@ uint32_t SetThreadExecutionState(uint32_t flags)
 	return previous;
 }
 
-/* Power requests of RadikaApp.NativeMethod (the complete action after the last schedule). Nothing
- * is shut down: the request is only recorded (RADIKA_WIN32_LOG) and reported as granted. */
-void *GetCurrentProcess(void)
-{
-	return (void *)(intptr_t)-1;
-}
-
-int CloseHandle(void *handle)
-{
-	(void)handle;
-	return 1;
-}
-
-/* advapi32 (mapped from advapi32.dll): the token holds no privileges here; the shutdown
- * privilege is simply reported as enabled. */
-int OpenProcessToken(void *process, uint32_t access, void **token)
-{
-	(void)process;
-	log_call("OpenProcessToken", access);
-	if (token != NULL) *token = (void *)(intptr_t)0x7e57;
-	return 1;
-}
-
-int LookupPrivilegeValue(const void *system, const void *name, int64_t *luid)
-{
-	(void)system; (void)name;
-	if (luid != NULL) *luid = 19; /* SE_SHUTDOWN_PRIVILEGE */
-	return 1;
-}
-
-int AdjustTokenPrivileges(void *token, int disableAll, void *newState, int32_t length, void *previous, void *returnLength)
-{
-	(void)token; (void)newState; (void)length; (void)previous; (void)returnLength;
-	log_call("AdjustTokenPrivileges", (unsigned long)disableAll);
-	return 1;
-}
-
 /* user32 ExitWindowsEx: EWX_REBOOT 2, EWX_POWEROFF 8 (plus EWX_FORCE 4 ...). */
 int ExitWindowsEx(uint32_t flags, int32_t reason)
 {
