@@ -318,9 +318,9 @@ namespace radika
         /// </exception>
         public override IAMFWriter Create(ref string outputFileName, int numberDigits, AudioTag idTag)
         {
-            // Checked before CreateStream, so a rejected combination leaves no file behind. ID3v1
-            // here refuses UTF-16BE and UTF-8.
-            if (ID3Version == AudioTag.ID3Version.ID3V2_3) //ID3v1.X
+            // Checked before CreateStream, so a rejected combination leaves no file behind. ID3v2.3
+            // has no UTF-16BE or UTF-8.
+            if (ID3Version == AudioTag.ID3Version.ID3V2_3) //ID3v2.3
             {
                 if (ID3Encoding == AudioTag.ID3Encoding.UTF16BE)
                 {
@@ -391,7 +391,7 @@ namespace radika
         public override IAMFWriter Create(ref string outputFileName, int numberDigits, AudioTag idTag)
         {
             // Same check as the other LAME plugins, made before any file is created.
-            if (ID3Version == AudioTag.ID3Version.ID3V2_3) //ID3v1.X
+            if (ID3Version == AudioTag.ID3Version.ID3V2_3) //ID3v2.3
             {
                 if (ID3Encoding == AudioTag.ID3Encoding.UTF16BE)
                 {
@@ -459,7 +459,7 @@ namespace radika
         public override IAMFWriter Create(ref string outputFileName, int numberDigits, AudioTag idTag)
         {
             // Rejected before CreateStream, so no empty file is left.
-            if (ID3Version == AudioTag.ID3Version.ID3V2_3) //ID3v1.X
+            if (ID3Version == AudioTag.ID3Version.ID3V2_3) //ID3v2.3
             {
                 if (ID3Encoding == AudioTag.ID3Encoding.UTF16BE)
                 {
@@ -526,7 +526,7 @@ namespace radika
         public override IAMFWriter Create(ref string outputFileName, int numberDigits, AudioTag idTag)
         {
             // Rejected before CreateStream, so no empty file is left.
-            if (ID3Version == AudioTag.ID3Version.ID3V2_3) //ID3v1.X
+            if (ID3Version == AudioTag.ID3Version.ID3V2_3) //ID3v2.3
             {
                 if (ID3Encoding == AudioTag.ID3Encoding.UTF16BE)
                 {

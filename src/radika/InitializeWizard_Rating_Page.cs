@@ -45,7 +45,7 @@ namespace radika
 
 		private void buttonNext_Click(object sender, RoutedEventArgs e)
 		{
-			// With NextPage false the chain ends here instead of opening WizardPanel.
+			// With NextPage false the chain ends here instead of opening WizardPanel2.
 			if(NextPage)
 				Next(new radika.WizardPanel2(_settings, _app));
 			else

@@ -8,12 +8,10 @@ using System.Collections.Specialized;
 namespace radika
 {
 	/// <summary>
-	/// typeof(T).GUID returns this value, which is how plugin IDs are taken here, so changing it
-	/// changes this plugin's ID.
+	/// Plugin IDs are taken from typeof(T).GUID. This class has no Guid attribute: its GUID
+	/// 35CD2E42-5773-409e-B9C8-4A8251E07942 is carried by AudioCaptureTunerDevicePlugin (InnerPlugins_Wave_RM.cs),
+	/// which captures the same DirectSound devices through DSoundInputStreamPlugin, so the loader lists only that one.
 	/// </summary>
-	// The GUID 35CD2E42-5773-409e-B9C8-4A8251E07942 is carried by AudioCaptureTunerDevicePlugin (InnerPlugins_Wave_RM.cs),
-	// which captures the same DirectSound devices through DSoundInputStreamPlugin, so the loader lists only that one.
-	//[System.Runtime.InteropServices.Guid("35CD2E42-5773-409e-B9C8-4A8251E07942")]
 	public class DSoundTunerDevicePlugin : BaseTunerDevicePlugin
 	{
 		#region static
