@@ -56,11 +56,6 @@ namespace RtmpServer
 			return ((IPEndPoint)_listener.LocalEndpoint).Port;
 		}
 
-		public void Stop()
-		{
-			_listener.Stop();
-		}
-
 		public static int Main(string[] args)
 		{
 			var server = new RtmpStandIn();

@@ -128,11 +128,6 @@ void *LoadLibrary(const char *name)
 	return dlopen(name, RTLD_NOW);
 }
 
-void *LoadLibraryA(const char *name)
-{
-	return LoadLibrary(name);
-}
-
 void *GetProcAddress(void *module, const char *name)
 {
 	if (module == NULL || name == NULL) return NULL;

@@ -277,7 +277,6 @@ namespace DorteRa.Core
 			private Button button_OK;
 			private Button button_Cancel;
 
-			readonly KeyBindManager _manager;
 			readonly bool _enabled;
 			KeyBindManager.KeyBind _keyBind;
 
@@ -298,7 +297,6 @@ namespace DorteRa.Core
 
 			public KeyBindEditForm(KeyBindManager manager, KeyBindManager.KeyBind bind)
 			{
-				this._manager = manager;
 				this._enabled = bind == null || bind.Enabled;
 				InitializeComponent();
 				this.Text = bind == null ? "キーバインドの追加" : "キーバインドの編集";

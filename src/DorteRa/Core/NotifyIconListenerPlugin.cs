@@ -87,30 +87,6 @@ namespace DorteRa.Core
 			this._notifyIcon.MouseDoubleClick += this.notifyIcon_MouseDoubleClick;
 		}
 
-		/// <summary>
-		/// タスクトレイアイコン
-		/// </summary>
-		public NotifyIcon NotifyIcon
-		{
-			get { return this._notifyIcon; }
-		}
-
-		/// <summary>
-		/// 入力とするクリックの種類
-		/// </summary>
-		public NotifyIconEventFlag Flags
-		{
-			get { return this._flags; }
-		}
-
-		/// <summary>
-		/// 表示されているかを条件にするウィンドゥ
-		/// </summary>
-		public Form Form
-		{
-			get { return this._form; }
-		}
-
 		public Guid ListenerGUID
 		{
 			get { return ListenerPluginGuid; }

@@ -39,14 +39,6 @@ namespace DorteRa.Scheduler
 			}
 
 			/// <summary>
-			/// 番組が終わった(もうインスタンスを作らない)ならtrue
-			/// </summary>
-			public bool Completed
-			{
-				get { return _completed; }
-			}
-
-			/// <summary>
 			/// 最後に番組情報を取りに行った時刻
 			/// </summary>
 			internal DateTime _lastCheck = DateTime.MinValue;

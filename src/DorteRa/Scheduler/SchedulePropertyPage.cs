@@ -150,15 +150,12 @@ namespace DorteRa.Scheduler
 	/// </summary>
 	public class SchedulePropertyPageDialog : Form
 	{
-		public SchedulePropertyPage Page { get; private set; }
-
 		public SchedulePropertyPageDialog(SchedulePropertyPage page, string title)
 		{
 			if (page == null)
 			{
 				throw new ArgumentNullException("page");
 			}
-			Page = page;
 			Text = title;
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;

@@ -181,7 +181,6 @@ namespace DorteRa.Sound
 		// ACMSTREAMHEADER field offsets. DWORD_PTR and pointers are pointer sized and the
 		// driver reserve is 10 DWORDs on 32-bit Windows and 15 on 64-bit Windows.
 		private static int OffsetCbStruct { get { return 0; } }
-		private static int OffsetStatus { get { return 4; } }
 		private static int OffsetSrc { get { return 8 + PtrSize; } }
 		private static int OffsetSrcLength { get { return 8 + 2 * PtrSize; } }
 		private static int OffsetSrcLengthUsed { get { return 12 + 2 * PtrSize; } }
