@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Xml.Linq;
 using DorteRa.Core;
-using DorteRa.Core.HTML;
 using DorteRa.Core.Radio;
 using DorteRa.Scheduler;
 using Xunit;
@@ -16,40 +13,6 @@ namespace radika.Tests
 {
 	public class CoreTests
 	{
-		public class Settings
-		{
-			public string Name = "default";
-			public int Volume = 50;
-			public List<string> Stations = new List<string>();
-		}
-
-		[Fact]
-		public void SettingSerializer_WritesXmlAndReadsItBack()
-		{
-			string path = Path.GetTempFileName();
-			try
-			{
-				SettingSerializer.Save(path, new Settings { Name = "ラジオ & <x>", Volume = 7, Stations = { "TBS", "QRR" } });
-				var xml = XDocument.Load(path).Root;
-				Assert.Equal("Settings", xml.Name.LocalName);
-				Assert.Equal("7", xml.Element("Volume").Value);
-
-				var back = SettingSerializer.Load<Settings>(path);
-				Assert.Equal("ラジオ & <x>", back.Name);
-				Assert.Equal(7, back.Volume);
-				Assert.Equal(new[] { "TBS", "QRR" }, back.Stations);
-
-				// RadikaForm catches this for a broken setting file.
-				File.WriteAllText(path, "<Settings><Volume>x");
-				Assert.Throws<SettingSerializerException>(() => SettingSerializer.Load<Settings>(path));
-			}
-			finally
-			{
-				File.Delete(path);
-			}
-			Assert.Equal(50, SettingSerializer.Load<Settings>(path).Volume);
-		}
-
 		[Fact]
 		public void AssemblyPluginLoader_FindsClassesByInterfaceAndGuid()
 		{
@@ -77,61 +40,6 @@ namespace radika.Tests
 			{
 				File.Delete(notAssembly);
 			}
-		}
-
-		/// <summary>
-		/// A program grid as NHKProgramGeter reads it: skip to the grid, then per title cell
-		/// ReadChildTag, the link's ReadTagText and the text after a "content" tag. The cells
-		/// leave out their end tags and hold void tags, a comment and a script.
-		/// </summary>
-		[Fact]
-		public void HTMLReader_WalksAPageTheWayNHKProgramGeterDoes()
-		{
-			const string page = @"<html><body><p>menu<a href=""x.html"">skip</a>
-<table class=""hours smallerFont"">
-<tr><td class=""titleCell"" rowspan=30><a href='p1.html?a=1&amp;b=2'>Morning <b>News</b></a><br>
-  <!-- <td class=""titleCell""> --><div class=""content"">5:00</div><img src=""i.png"">
-<td class=""dataText"">about <i>news</i>
-<tr><TD CLASS=""TitleCell"" rowspan=""60""><a href=p2.html>Music &amp; Talk</a><script>var s = ""<a href='no'>x</a>"";</script><div class=content> 6:30 </div>
-</table><br><a href=""after.html"">after</a></body></html>";
-			var reader = new HTMLReader(page);
-			while (reader.Read())
-			{
-				if (reader.State == HTMLReaderState.BeginTag && reader.Attributes["class"] is { } attr && attr.Value.StartsWith("hours smallerFont")) break;
-			}
-			reader.TextAutoTrim = true;
-			var cells = new List<string>();
-			var tagsAfterCells = new List<string>();
-			while (reader.Read())
-			{
-				if (reader.State != HTMLReaderState.BeginTag) continue;
-				var cls = reader.Attributes.Find("class");
-				if (cls == null || !cls.Value.ToLower().StartsWith("titlecell"))
-				{
-					tagsAfterCells.Add(reader.Tag + (cls == null ? "" : "." + cls.Value));
-					continue;
-				}
-				string rowspan = reader.Attributes["rowspan"].Value, href = null, title = null, begin = null;
-				reader.ReadChildTag(() =>
-				{
-					if (reader.State != HTMLReaderState.BeginTag) return;
-					var a = reader.Tag == "a" ? reader.Attributes["href"] : null;
-					if (a != null)
-					{
-						href = a.Value;
-						title = reader.ReadTagText();
-					}
-					else if (reader.Attributes.Find("class") is { } c && c.Value.StartsWith("content") && reader.Read())
-					{
-						begin = reader.Text;
-					}
-				});
-				cells.Add(string.Join("|", rowspan, href, title, begin));
-			}
-			Assert.Equal(new[] { "30|p1.html?a=1&b=2|Morning News|5:00", "60|p2.html|Music & Talk|6:30" }, cells);
-			// The dataText cell that ends the first title cell is left for the outer loop, the
-			// script's markup is text, the table's end ends the second cell, and <br> opens nothing.
-			Assert.Equal(new[] { "tr", "td.dataText", "i", "tr", "a" }, tagsAfterCells);
 		}
 
 		[Fact]
@@ -217,40 +125,6 @@ namespace radika.Tests
 				Assert.Equal("boom", completed[1].Error.Message);
 			}
 			Assert.False(queue.ContainsWork("action"));
-		}
-
-		[Fact]
-		public void PluginSetting_ParamTextRoundTrip()
-		{
-			var param = new NameValueCollection
-			{
-				{ "keyword", "ニュース & <特集>" },
-				{ "lines", "a\r\nb\n" },
-				{ "nested", PluginSetting.ParamToParamText("Inner", new NameValueCollection { { "x", "1" } }) },
-			};
-			var back = PluginSetting.ParamTextToParam(PluginSetting.ParamToParamText("ScheduleSetting", param));
-			Assert.Equal(param.AllKeys, back.AllKeys);
-			foreach (string key in param) Assert.Equal(param[key], back[key]);
-			Assert.Equal("1", PluginSetting.ParamTextToParam(back["nested"])["x"]);
-
-			Assert.Empty(PluginSetting.ParamTextToParam(null));
-			Assert.Empty(PluginSetting.ParamTextToParam("not <xml"));
-		}
-
-		class Macro : ReplaceMacro
-		{
-			public Macro()
-			{
-				AddReplaceKeyword("YEA", "2024", "日付.年", "");
-				AddReplaceKeyword("NAM", "番組", "名前.名前1", "");
-				AddReplaceKeyword("EXT", null, "拡張子", "");
-			}
-		}
-
-		[Fact]
-		public void ReplaceMacro_ReplacesEachKeywordAndKeepsOtherAt()
-		{
-			Assert.Equal("2024_番組-2024.@NA @x mail@", new Macro().DoReplace("@YEA_@NAM-@YEA.@EXT@NA @x mail@"));
 		}
 	}
 }

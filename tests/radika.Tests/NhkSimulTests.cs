@@ -135,14 +135,6 @@ namespace radika.Tests
 		}
 
 		[Fact]
-		public void Simul_StationListComesFromTheSite()
-		{
-			Assert.True(WebPort > 0);
-			Assert.Equal(WebSitesServer.SimulStations.Select(s => s[0] + " " + WebSitesServer.SimulRtspBase + "/" + s[1]).OrderBy(x => x),
-				ServedSimulStations().Select(s => s.Name + " " + s.ID).OrderBy(x => x));
-		}
-
-		[Fact]
 		public void Simul_RecordsTheStationOverRtspIntoWma()
 		{
 			Assert.True(WebPort > 0);

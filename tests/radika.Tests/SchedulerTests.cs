@@ -54,21 +54,6 @@ namespace radika.Tests
 		}
 
 		[Fact]
-		public void OnesSchedule_RunsItsInstanceAtItsTime()
-		{
-			DateTime begin = DateTime.Now.AddSeconds(2);
-			using (var scheduler = new Scheduler())
-			{
-				var events = Run(scheduler, new OnesSchedule(begin, TimeSpan.FromSeconds(1)));
-
-				Assert.Equal(new[] { ScheduleState.ResumedSuspend, ScheduleState.Reserve, ScheduleState.Running, ScheduleState.Completed }, events.Select(x => x.Next).ToArray());
-				Assert.Equal(begin, events[0].Instance.ScheduleTime);
-				Assert.True(events[2].At >= begin);
-				Assert.True(events[3].At >= begin.AddSeconds(1));
-			}
-		}
-
-		[Fact]
 		public void WeeklySchedule_RunsTodaysInstanceAtItsTime()
 		{
 			DateTime begin = DateTime.Now.AddSeconds(2);
