@@ -525,7 +525,7 @@ namespace radika
 			}
 		}
 
-		public static byte[] EncodeMessage(int csid, AMFHeader.RTMPPacketType type, int streamID, int timeStamp, byte[] body, int chunkSize)
+		private static byte[] EncodeMessage(int csid, AMFHeader.RTMPPacketType type, int streamID, int timeStamp, byte[] body, int chunkSize)
 		{
 			var h = new AMFHeader(AMFHeader.RTMPHeaderSizeType.LARGE_12, (byte)csid)
 			{

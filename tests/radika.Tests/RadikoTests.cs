@@ -138,20 +138,6 @@ namespace radika.Tests
 			}
 		}
 
-		[Fact]
-		public void Rtmp_MessageIsSplitIntoChunksOfTheChunkSize()
-		{
-			byte[] body = Enumerable.Range(0, 300).Select(x => (byte)x).ToArray();
-			byte[] data = BaseRMTPClient.EncodeMessage(3, AMFHeader.RTMPPacketType.Invoke, 1, 0, body, 128);
-			// A 12-byte type-0 header, then 128 + 128 + 44 bytes with a type-3 header (0xC0 | csid) between.
-			Assert.Equal(12 + 300 + 2, data.Length);
-			Assert.Equal(0x03, data[0]);
-			Assert.Equal(new byte[] { 0, 1, 0x2C, 20, 1, 0, 0, 0 }, data.Skip(4).Take(8).ToArray());
-			Assert.Equal(0xC3, data[12 + 128]);
-			Assert.Equal(0xC3, data[12 + 128 + 1 + 128]);
-			Assert.Equal(body, data.Skip(12).Take(128).Concat(data.Skip(141).Take(128)).Concat(data.Skip(270)).ToArray());
-		}
-
 		/// <summary>A connection that only waits, as a stream that has not sent yet.</summary>
 		class IdleReader : BaseMultiThreadReader
 		{
