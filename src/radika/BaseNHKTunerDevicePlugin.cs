@@ -61,14 +61,6 @@ namespace radika
 			get { return _share.ConnectionCount; }
 		}
 
-		/// <summary>
-		/// NHKの局(R1, R2, FM)
-		/// </summary>
-		public static RadioStation[] DefaultNHKStation
-		{
-			get { return RadioStation.DefaultNHKStation; }
-		}
-
 		public override ITunerDevice CreateTunerDevice(string stationName)
 		{
 			return new NHKTunerDevice(TunerType, GetStationID(stationName), RadikoTunerDevicePlugin.App);

@@ -192,22 +192,6 @@ namespace radika
 
         public static RadikaApp App { get; set; }
 
-        /// <summary>
-        /// The stations offered when the list cannot be read.
-        /// </summary>
-        public static RadikoStation[] DefaultStation
-        {
-            get { return RadikoStation.DefaultStation; }
-        }
-
-        /// <summary>
-        /// Reads the Radiko stations of the area (0 or less: the area the service detects) into
-        /// stationList; area is updated on OK.
-        /// </summary>
-        public static DialogResult ShowStationUpdateDialog(IWin32Window window, System.Collections.Generic.List<RadikoStation> stationList, ref int area)
-        {
-            return RadikaForm.ShowStationUpdateDialog(window, stationList, false, ref area);
-        }
         public override string Title
         {
             get { return "ラジコ"; }

@@ -114,7 +114,7 @@ namespace radika.Tests
 			var previous = System.Threading.SynchronizationContext.Current;
 			System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
 			try {
-				Assert.Equal(System.Windows.Forms.DialogResult.OK, RadikoTunerDevicePlugin.ShowStationUpdateDialog(null, list, ref area));
+				Assert.Equal(System.Windows.Forms.DialogResult.OK, RadikaForm.ShowStationUpdateDialog(null, list, false, ref area));
 			} finally {
 				System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
 			}
