@@ -225,6 +225,108 @@ namespace radika.Tests
 			app.Dispose();
 		}
 
+		/// <summary>
+		/// The tuner dialog (ツール > チューナー) edits the app's tuners: two plug-ins added from its list, the second
+		/// dropped on the second row, the first removed; the order, the tuners' priority, is saved and loaded.
+		/// </summary>
+		[Fact]
+		public void TunerDialog_AddsMovesAndRemovesTuners_TheOrderIsSavedAndLoaded()
+		{
+			File.Delete(Path.Combine(Application.StartupPath, "RadikaSetting.xml"));
+			var app = new RadikaApp();
+			app.Load();
+			using (var dialog = new TunerDialog(new MySettings(), app))
+			{
+				dialog.Show();
+				Func<string, object> field = name => typeof(TunerDialog).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+				var plugins = (ComboBox)field("comboBox_Plugin");
+				var list = (ListView)field("listView_Tuner");
+				foreach (Type type in new[] { typeof(DShowTunerDevicePlugin), typeof(RadikoTunerCaptureDevicePlugin) })
+				{
+					plugins.SelectedItem = plugins.Items.Cast<object>().First(x => x.GetType() == type);
+					((Button)field("button_Create")).PerformClick();
+				}
+				System.Drawing.Point row = list.PointToScreen(list.Items[1].Bounds.Location);
+				var drop = new DragEventArgs(new DataObject(new[] { list.Items[list.Items.Count - 1] }), 0, row.X + 1, row.Y + 1, DragDropEffects.Move, DragDropEffects.Move);
+				typeof(TunerDialog).GetMethod("listView_Tuner_DragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { list, drop });
+				list.Items.Cast<ListViewItem>().Single(x => x.Tag is DShowTunerDevicePlugin).Selected = true;
+				((ToolStripMenuItem)field("toolStripMenuItem_Remove")).PerformClick();
+				dialog.Close();
+			}
+			app.Save();
+			app.Dispose();
+
+			var loaded = new RadikaApp();
+			loaded.Load();
+			Assert.Equal(new[] { typeof(RadikoTunerDevicePlugin), typeof(RadikoTunerCaptureDevicePlugin), typeof(HukkouRadikoTunerDevicePlugin), typeof(NHKTunerSmartFonDevicePlugin), typeof(SimulRadioTunerDevicePlugin) },
+				loaded.TunerDevices.Select(x => x.GetType()));
+			loaded.Dispose();
+		}
+
+		/// <summary>
+		/// Stations in the main window: 局の追加's dialog refuses an empty name and gives the new station, 局の削除
+		/// removes the selected one, the image dialog gives one its image; the list is saved on close and loaded,
+		/// the image shown in its row.
+		/// </summary>
+		[Fact]
+		public void Stations_AddedDeletedAndGivenAnImage_AreSavedAndLoaded()
+		{
+			RadikaApp shared = RadikoTunerDevicePlugin.App;
+			SettingSerializer.Save(Path.Combine(Application.StartupPath, "Setting.xml"), new MySettings { LastVersion = "1.0.0.0", StartUpCheck = false });
+			File.Delete(Path.Combine(Application.StartupPath, "RadikaSetting.xml"));
+			string image = Path.Combine(Path.GetTempPath(), "radika-station-" + Guid.NewGuid().ToString("N") + ".png");
+			using (var bitmap = new System.Drawing.Bitmap(30, 10))
+				bitmap.Save(image, System.Drawing.Imaging.ImageFormat.Png);
+			Func<RadikaForm, string, object> field = (form, name) => typeof(RadikaForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+			Action<RadikaForm> updateList = form => typeof(RadikaForm).GetMethod("UpdateList", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
+			using (var form = new RadikaForm())
+			{
+				form.Show();
+				RadikoTunerDevicePlugin.App = shared;
+				lock (form.App.Stations)
+					form.App.Stations.Add(new RadikaStation("消す局", "DEL"));
+				using (var dialog = new StationDialog())     // as CreateNewStation opens it
+				{
+					dialog.Show();
+					((Button)dialog.AcceptButton).PerformClick();
+					dialog.Close();
+					Assert.True(dialog.Visible);     // no name: it stays open
+					dialog.StationName = "足す局";
+					dialog.StationID = "ADD";
+					dialog.Close();
+					Assert.False(dialog.Visible);
+					lock (form.App.Stations)
+						form.App.Stations.Add(new RadikaStation(dialog.StationName, dialog.StationID));
+				}
+				updateList(form);
+				var list = (ListView)field(form, "listView_Stations");
+				list.Items.Cast<ListViewItem>().Single(x => x.Text == "消す局").Selected = true;
+				((ToolStripMenuItem)field(form, "toolStripMenuItem_DeleteStation")).PerformClick();
+				RadikaStation added = form.App.Stations.Single();
+				using (var dialog = new StationImageDialog { FilePath = added.ImageFilePath })     // as 画像の設定 opens it
+				{
+					dialog.Show();
+					dialog.FilePath = image;
+					((Button)dialog.AcceptButton).PerformClick();
+					dialog.Close();
+					added.ImageFilePath = dialog.FilePath;
+				}
+				form.Close();
+			}
+
+			using (var form = new RadikaForm())
+			{
+				form.Show();
+				RadikoTunerDevicePlugin.App = shared;
+				RadikaStation station = form.App.Stations.Single();
+				Assert.Equal(new[] { "足す局", "ADD", image }, new[] { station.Name, station.ID, station.ImageFilePath });
+				updateList(form);
+				Assert.StartsWith(image, ((ListView)field(form, "listView_Stations")).Items[0].ImageKey);
+				form.Close();
+			}
+			File.Delete(image);
+		}
+
 		/// <summary>The daily check reads the served version (newer than the program's) and its topics (Shift_JIS).</summary>
 		[Fact]
 		public void UpdateCheck_ReadsTheServedVersion()
