@@ -327,6 +327,36 @@ namespace radika.Tests
 			File.Delete(image);
 		}
 
+		/// <summary>
+		/// The startup shortcut (スタートアップにショートカットを作成) points at the running program, with its name and
+		/// its first icon. The message box that then says so is closed from its own loop.
+		/// </summary>
+		[Fact]
+		public void StartupShortcut_WritesTheTargetDescriptionAndIcon()
+		{
+			string lnk = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Startup), "Radika.lnk");
+			File.Delete(lnk);
+			var boxes = new List<Form>();
+			using (var form = new RadikaForm())
+			using (var closer = new System.Windows.Forms.Timer { Interval = 100 })
+			{
+				closer.Tick += (s, e) =>
+				{
+					foreach (Form box in Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList())
+					{
+						boxes.Add(box);
+						box.Close();
+					}
+				};
+				closer.Start();
+				((ToolStripMenuItem)typeof(RadikaForm).GetField("toolStripMenuItem_CreateStartupShortcut", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).PerformClick();
+			}
+
+			Assert.Single(boxes);
+			Assert.Equal(new[] { "[Shortcut]", "TargetPath=" + Application.ExecutablePath, "Description=Radika", "IconLocation=" + Application.ExecutablePath + ",0" }, File.ReadAllLines(lnk));
+			File.Delete(lnk);
+		}
+
 		/// <summary>The daily check reads the served version (newer than the program's) and its topics (Shift_JIS).</summary>
 		[Fact]
 		public void UpdateCheck_ReadsTheServedVersion()
