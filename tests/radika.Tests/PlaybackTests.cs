@@ -1,15 +1,21 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
+using DorteRa.Core;
 using DorteRa.Sound;
+using Microsoft.DirectX.DirectSound;
 using Xunit;
 
 namespace radika.Tests
 {
 	/// <summary>
 	/// The sound output streams that RadikaPlayingTask plays through, set as it sets them (Volume is 0
-	/// when muted), checked in the WAV that the device stand-in writes of what it played.
+	/// when muted), and the equalizer through the app, checked in the WAV that the device stand-in writes
+	/// of what it played.
 	/// </summary>
 	public class PlaybackTests
 	{
@@ -55,6 +61,59 @@ namespace radika.Tests
 			finally
 			{
 				Environment.SetEnvironmentVariable(variable, null);
+				File.Delete(wav);
+			}
+		}
+
+		/// <summary>
+		/// The equalizer: a band moved in its window changes what plays. The capture tuner's 440 Hz tone plays
+		/// through the app; the 500 Hz band set to its lowest cuts it.
+		/// </summary>
+		[Fact]
+		public void Equalizer_ABandMovedInItsWindowChangesThePlayedSamples()
+		{
+			string wav = Path.GetTempFileName();
+			Environment.SetEnvironmentVariable("RADIKA_DSOUND_WAV", wav);
+			var setting = new NameValueCollection
+			{
+				{ "StationID", CSVText.ArrayToCSVText(new[] { "TONE", "True" }, true) },
+				{ "device", DSoundInputStream.DeviceItems[0].ID },
+			};
+			var app = new RadikaApp { SoundAPI = SoundAPI.DSound };
+			app.TunerDevices.Add(BaseTunerDevicePlugin.CreatePlugin(typeof(AudioCaptureTunerDevicePlugin).GUID, PluginSetting.ParamToParamText("TunerSetting", setting)));
+			var station = new RadikaStation("TONE", null);
+			app.Stations.Add(station);
+			try
+			{
+				app.PlayStart(station);
+				Assert.True(SpinWait.SpinUntil(() => app.EnableEqualizer, 10000));
+				Thread.Sleep(1000);
+				using (var window = new EqualizerForm(app))
+				{
+					window.Show();
+					window.Controls.OfType<TrackBar>().ElementAt(2).Value = (int)ParamEqEffect.GainMin;     // 500 Hz
+					Thread.Sleep(1000);
+				}
+				app.PlayStop();
+
+				byte[] file;
+				using (var stream = new FileStream(wav, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+				{
+					file = new byte[stream.Length];
+					stream.Read(file, 0, file.Length);
+				}
+				short[] played = new short[(file.Length - 44) / 2];
+				Buffer.BlockCopy(file, 44, played, 0, played.Length * 2);
+				const int half = 44100;     // half a second of 44.1 kHz stereo
+				Func<IEnumerable<short>, double> rms = x => Math.Sqrt(x.Average(v => (double)v * v));
+				// A quarter of full scale at first; at the end 440 Hz is down some 12 dB.
+				Assert.InRange(rms(played.Take(half)), 5700, 5900);
+				Assert.InRange(rms(played.Skip(played.Length - half)), 1000, 1900);
+			}
+			finally
+			{
+				app.Dispose();
+				Environment.SetEnvironmentVariable("RADIKA_DSOUND_WAV", null);
 				File.Delete(wav);
 			}
 		}
