@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -18,7 +19,8 @@ namespace radika.Tests
 	public class MainWindowJobsCollection { }
 
 	/// <summary>
-	/// The main window's jobs: the action after the last schedule, the tray bindings, the update check.
+	/// The main window's jobs: the action after the last schedule, the tray bindings, the guide, the tuner
+	/// dialog, the stations, the startup shortcut, the feed on the status bar, the update check.
 	/// </summary>
 	[Collection("MainWindowJobs")]
 	public class MainWindowJobsTests
@@ -355,6 +357,53 @@ namespace radika.Tests
 			Assert.Single(boxes);
 			Assert.Equal(new[] { "[Shortcut]", "TargetPath=" + Application.ExecutablePath, "Description=Radika", "IconLocation=" + Application.ExecutablePath + ",0" }, File.ReadAllLines(lnk));
 			File.Delete(lnk);
+		}
+
+		/// <summary>
+		/// The feed: while a station plays, the status bar shows the items of its served feed in turn (its songs
+		/// with their time and artist, its notice), each linked to its page.
+		/// </summary>
+		[Fact]
+		public void Feed_TheStatusBarShowsThePlayingStationsFeed()
+		{
+			WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", WebSitesServer.Start());
+			RadikaApp shared = RadikoTunerDevicePlugin.App;
+			SettingSerializer.Save(Path.Combine(Application.StartupPath, "Setting.xml"), new MySettings { LastVersion = "1.0.0.0", StartUpCheck = false });
+			File.Delete(Path.Combine(Application.StartupPath, "RadikaSetting.xml"));
+			using (var form = new RadikaForm())
+			{
+				form.Show();
+				RadikaApp app = form.App;
+				RadikoTunerDevicePlugin.App = shared;
+				// The sound card's capture tuner plays the station (no stream stand-in needed).
+				var setting = new NameValueCollection
+				{
+					{ "StationID", CSVText.ArrayToCSVText(new[] { "TBSラジオ", "True" }, true) },
+					{ "device", DorteRa.Sound.DSoundInputStream.DeviceItems[0].ID },
+				};
+				lock (app.TunerDevices)
+					app.TunerDevices.Insert(0, BaseTunerDevicePlugin.CreatePlugin(typeof(AudioCaptureTunerDevicePlugin).GUID, PluginSetting.ParamToParamText("TunerSetting", setting)));
+				var station = new RadikaStation("TBSラジオ", "TBS");
+				lock (app.Stations)
+					app.Stations.Add(station);
+				app.PlayStart(station);
+				var label = (ToolStripStatusLabel)typeof(RadikaForm).GetField("toolStripStatusLabel_Feed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+				var shown = new List<string>();
+
+				Assert.True(SpinWait.SpinUntil(() =>
+				{
+					Application.DoEvents();
+					if (!string.IsNullOrEmpty(label.Text) && !shown.Contains(label.Text))
+						shown.Add(label.Text);
+					return shown.Count == 2;
+				}, 20000));
+				var served = new[] { DateTime.Today.AddDays(-1), DateTime.Today }.SelectMany(day => WebSitesServer.SampleSongs("TBS", day))
+					.Select(x => x.Begin.ToString("HH時mm分") + " : " + x.Title + " / " + x.Personality)
+					.Concat(new[] { "TBS からのお知らせ：番組へのメッセージを募集中です。" });
+				Assert.Subset(new HashSet<string>(served), new HashSet<string>(shown));
+				Assert.Contains("TBS", (string)label.Tag);
+				form.Close();
+			}
 		}
 
 		/// <summary>The daily check reads the served version (newer than the program's) and its topics (Shift_JIS).</summary>
