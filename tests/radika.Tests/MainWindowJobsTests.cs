@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -18,7 +19,8 @@ namespace radika.Tests
 	public class MainWindowJobsCollection { }
 
 	/// <summary>
-	/// The main window's jobs: the action after the last schedule, the tray bindings, the update check.
+	/// The main window's jobs: the action after the last schedule, the tray bindings, the guide, the tuner
+	/// dialog, the stations, the startup shortcut, the feed on the status bar, the update check.
 	/// </summary>
 	[Collection("MainWindowJobs")]
 	public class MainWindowJobsTests
@@ -223,6 +225,185 @@ namespace radika.Tests
 			Assert.IsType<RadikoTunerDevicePlugin>(tuners[0]);
 			Assert.Equal("FM", tuners.OfType<BaseNHKTunerDevicePlugin>().Single().GetStationID("NHK-FM"));
 			app.Dispose();
+		}
+
+		/// <summary>
+		/// The tuner dialog (ツール > チューナー) edits the app's tuners: two plug-ins added from its list, the second
+		/// dropped on the second row, the first removed; the order, the tuners' priority, is saved and loaded.
+		/// </summary>
+		[Fact]
+		public void TunerDialog_AddsMovesAndRemovesTuners_TheOrderIsSavedAndLoaded()
+		{
+			File.Delete(Path.Combine(Application.StartupPath, "RadikaSetting.xml"));
+			var app = new RadikaApp();
+			app.Load();
+			using (var dialog = new TunerDialog(new MySettings(), app))
+			{
+				dialog.Show();
+				Func<string, object> field = name => typeof(TunerDialog).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+				var plugins = (ComboBox)field("comboBox_Plugin");
+				var list = (ListView)field("listView_Tuner");
+				foreach (Type type in new[] { typeof(DShowTunerDevicePlugin), typeof(RadikoTunerCaptureDevicePlugin) })
+				{
+					plugins.SelectedItem = plugins.Items.Cast<object>().First(x => x.GetType() == type);
+					((Button)field("button_Create")).PerformClick();
+				}
+				System.Drawing.Point row = list.PointToScreen(list.Items[1].Bounds.Location);
+				var drop = new DragEventArgs(new DataObject(new[] { list.Items[list.Items.Count - 1] }), 0, row.X + 1, row.Y + 1, DragDropEffects.Move, DragDropEffects.Move);
+				typeof(TunerDialog).GetMethod("listView_Tuner_DragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { list, drop });
+				list.Items.Cast<ListViewItem>().Single(x => x.Tag is DShowTunerDevicePlugin).Selected = true;
+				((ToolStripMenuItem)field("toolStripMenuItem_Remove")).PerformClick();
+				dialog.Close();
+			}
+			app.Save();
+			app.Dispose();
+
+			var loaded = new RadikaApp();
+			loaded.Load();
+			Assert.Equal(new[] { typeof(RadikoTunerDevicePlugin), typeof(RadikoTunerCaptureDevicePlugin), typeof(HukkouRadikoTunerDevicePlugin), typeof(NHKTunerSmartFonDevicePlugin), typeof(SimulRadioTunerDevicePlugin) },
+				loaded.TunerDevices.Select(x => x.GetType()));
+			loaded.Dispose();
+		}
+
+		/// <summary>
+		/// Stations in the main window: 局の追加's dialog refuses an empty name and gives the new station, 局の削除
+		/// removes the selected one, the image dialog gives one its image; the list is saved on close and loaded,
+		/// the image shown in its row.
+		/// </summary>
+		[Fact]
+		public void Stations_AddedDeletedAndGivenAnImage_AreSavedAndLoaded()
+		{
+			RadikaApp shared = RadikoTunerDevicePlugin.App;
+			SettingSerializer.Save(Path.Combine(Application.StartupPath, "Setting.xml"), new MySettings { LastVersion = "1.0.0.0", StartUpCheck = false });
+			File.Delete(Path.Combine(Application.StartupPath, "RadikaSetting.xml"));
+			string image = Path.Combine(Path.GetTempPath(), "radika-station-" + Guid.NewGuid().ToString("N") + ".png");
+			using (var bitmap = new System.Drawing.Bitmap(30, 10))
+				bitmap.Save(image, System.Drawing.Imaging.ImageFormat.Png);
+			Func<RadikaForm, string, object> field = (form, name) => typeof(RadikaForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+			Action<RadikaForm> updateList = form => typeof(RadikaForm).GetMethod("UpdateList", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
+			using (var form = new RadikaForm())
+			{
+				form.Show();
+				RadikoTunerDevicePlugin.App = shared;
+				lock (form.App.Stations)
+					form.App.Stations.Add(new RadikaStation("消す局", "DEL"));
+				using (var dialog = new StationDialog())     // as CreateNewStation opens it
+				{
+					dialog.Show();
+					((Button)dialog.AcceptButton).PerformClick();
+					dialog.Close();
+					Assert.True(dialog.Visible);     // no name: it stays open
+					dialog.StationName = "足す局";
+					dialog.StationID = "ADD";
+					dialog.Close();
+					Assert.False(dialog.Visible);
+					lock (form.App.Stations)
+						form.App.Stations.Add(new RadikaStation(dialog.StationName, dialog.StationID));
+				}
+				updateList(form);
+				var list = (ListView)field(form, "listView_Stations");
+				list.Items.Cast<ListViewItem>().Single(x => x.Text == "消す局").Selected = true;
+				((ToolStripMenuItem)field(form, "toolStripMenuItem_DeleteStation")).PerformClick();
+				RadikaStation added = form.App.Stations.Single();
+				using (var dialog = new StationImageDialog { FilePath = added.ImageFilePath })     // as 画像の設定 opens it
+				{
+					dialog.Show();
+					dialog.FilePath = image;
+					((Button)dialog.AcceptButton).PerformClick();
+					dialog.Close();
+					added.ImageFilePath = dialog.FilePath;
+				}
+				form.Close();
+			}
+
+			using (var form = new RadikaForm())
+			{
+				form.Show();
+				RadikoTunerDevicePlugin.App = shared;
+				RadikaStation station = form.App.Stations.Single();
+				Assert.Equal(new[] { "足す局", "ADD", image }, new[] { station.Name, station.ID, station.ImageFilePath });
+				updateList(form);
+				Assert.StartsWith(image, ((ListView)field(form, "listView_Stations")).Items[0].ImageKey);
+				form.Close();
+			}
+			File.Delete(image);
+		}
+
+		/// <summary>
+		/// The startup shortcut (スタートアップにショートカットを作成) points at the running program, with its name and
+		/// its first icon. The message box that then says so is closed from its own loop.
+		/// </summary>
+		[Fact]
+		public void StartupShortcut_WritesTheTargetDescriptionAndIcon()
+		{
+			string lnk = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Startup), "Radika.lnk");
+			File.Delete(lnk);
+			var boxes = new List<Form>();
+			using (var form = new RadikaForm())
+			using (var closer = new System.Windows.Forms.Timer { Interval = 100 })
+			{
+				closer.Tick += (s, e) =>
+				{
+					foreach (Form box in Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList())
+					{
+						boxes.Add(box);
+						box.Close();
+					}
+				};
+				closer.Start();
+				((ToolStripMenuItem)typeof(RadikaForm).GetField("toolStripMenuItem_CreateStartupShortcut", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).PerformClick();
+			}
+
+			Assert.Single(boxes);
+			Assert.Equal(new[] { "[Shortcut]", "TargetPath=" + Application.ExecutablePath, "Description=Radika", "IconLocation=" + Application.ExecutablePath + ",0" }, File.ReadAllLines(lnk));
+			File.Delete(lnk);
+		}
+
+		/// <summary>
+		/// The feed: while a station plays, the status bar shows the items of its served feed in turn (its songs
+		/// with their time and artist, its notice), each linked to its page.
+		/// </summary>
+		[Fact]
+		public void Feed_TheStatusBarShowsThePlayingStationsFeed()
+		{
+			WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", WebSitesServer.Start());
+			RadikaApp shared = RadikoTunerDevicePlugin.App;
+			SettingSerializer.Save(Path.Combine(Application.StartupPath, "Setting.xml"), new MySettings { LastVersion = "1.0.0.0", StartUpCheck = false });
+			File.Delete(Path.Combine(Application.StartupPath, "RadikaSetting.xml"));
+			using (var form = new RadikaForm())
+			{
+				form.Show();
+				RadikaApp app = form.App;
+				RadikoTunerDevicePlugin.App = shared;
+				// The sound card's capture tuner plays the station (no stream stand-in needed).
+				var setting = new NameValueCollection
+				{
+					{ "StationID", CSVText.ArrayToCSVText(new[] { "TBSラジオ", "True" }, true) },
+					{ "device", DorteRa.Sound.DSoundInputStream.DeviceItems[0].ID },
+				};
+				lock (app.TunerDevices)
+					app.TunerDevices.Insert(0, BaseTunerDevicePlugin.CreatePlugin(typeof(AudioCaptureTunerDevicePlugin).GUID, PluginSetting.ParamToParamText("TunerSetting", setting)));
+				var station = new RadikaStation("TBSラジオ", "TBS");
+				lock (app.Stations)
+					app.Stations.Add(station);
+				app.PlayStart(station);
+				var label = (ToolStripStatusLabel)typeof(RadikaForm).GetField("toolStripStatusLabel_Feed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+				var shown = new List<string>();
+
+				Assert.True(SpinWait.SpinUntil(() =>
+				{
+					Application.DoEvents();
+					if (!string.IsNullOrEmpty(label.Text) && !shown.Contains(label.Text))
+						shown.Add(label.Text);
+					return shown.Count == 2;
+				}, 20000));
+				var served = new[] { DateTime.Today.AddDays(-1), DateTime.Today }.SelectMany(day => WebSitesServer.SampleSongs("TBS", day))
+					.Select(x => x.Begin.ToString("HH時mm分") + " : " + x.Title + " / " + x.Personality)
+					.Concat(new[] { "TBS からのお知らせ：番組へのメッセージを募集中です。" });
+				Assert.Subset(new HashSet<string>(served), new HashSet<string>(shown));
+				Assert.Contains("TBS", (string)label.Tag);
+				form.Close();
+			}
 		}
 
 		/// <summary>The daily check reads the served version (newer than the program's) and its topics (Shift_JIS).</summary>
