@@ -19,6 +19,20 @@ namespace radika.Tests
 	/// </summary>
 	public class PlaybackTests
 	{
+		/// <summary>The 16-bit samples in the WAV a device stand-in writes of what it played (it may still hold the file).</summary>
+		static short[] Played(string wav)
+		{
+			byte[] file;
+			using (var stream = new FileStream(wav, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			{
+				file = new byte[stream.Length];
+				stream.Read(file, 0, file.Length);
+			}
+			short[] played = new short[(file.Length - 44) / 2];
+			Buffer.BlockCopy(file, 44, played, 0, played.Length * 2);
+			return played;
+		}
+
 		[Theory]
 		[InlineData("DSound", "RADIKA_DSOUND_WAV")]
 		[InlineData("WaveOut", "RADIKA_WAVEOUT_WAV")]
@@ -50,9 +64,7 @@ namespace radika.Tests
 					Thread.Sleep(500);
 				}
 
-				byte[] file = File.ReadAllBytes(wav);
-				short[] played = new short[(file.Length - 44) / 2];
-				Buffer.BlockCopy(file, 44, played, 0, played.Length * 2);
+				short[] played = Played(wav);
 				// 8000 x 1.5 x 0.5; the muted second is silence, and nothing played unscaled.
 				Assert.Equal(second, played.Count(x => Math.Abs(Math.Abs(x) - 6000) <= 2));
 				Assert.True(played.Length > second * 3 / 2);
@@ -96,14 +108,7 @@ namespace radika.Tests
 				}
 				app.PlayStop();
 
-				byte[] file;
-				using (var stream = new FileStream(wav, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-				{
-					file = new byte[stream.Length];
-					stream.Read(file, 0, file.Length);
-				}
-				short[] played = new short[(file.Length - 44) / 2];
-				Buffer.BlockCopy(file, 44, played, 0, played.Length * 2);
+				short[] played = Played(wav);
 				const int half = 44100;     // half a second of 44.1 kHz stereo
 				Func<IEnumerable<short>, double> rms = x => Math.Sqrt(x.Average(v => (double)v * v));
 				// A quarter of full scale at first; at the end 440 Hz is down some 12 dB.
