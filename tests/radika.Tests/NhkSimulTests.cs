@@ -120,7 +120,7 @@ namespace radika.Tests
 			var list = new List<RadioStation>();
 			// The dialog's worker reports to the window's thread, as in the program (xunit's own context would run it elsewhere).
 			var previous = System.Threading.SynchronizationContext.Current;
-			System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			System.Threading.SynchronizationContext.SetSynchronizationContext(new ThreadSynchronizationContext());
 			try
 			{
 				Assert.Equal(DialogResult.OK, SimulRadioTunerDevicePlugin.ShowStationUpdateDialog(null, list));

@@ -112,7 +112,7 @@ namespace radika.Tests
 			int area = 0;
 			// The dialog's worker reports to the window's thread, as in the program (xunit's own context would run it elsewhere).
 			var previous = System.Threading.SynchronizationContext.Current;
-			System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+			System.Threading.SynchronizationContext.SetSynchronizationContext(new ThreadSynchronizationContext());
 			try {
 				Assert.Equal(System.Windows.Forms.DialogResult.OK, RadikaForm.ShowStationUpdateDialog(null, list, false, ref area));
 			} finally {
