@@ -119,16 +119,14 @@ namespace radika.Tests
 			File.Delete(cache);
 			var list = new List<RadioStation>();
 			// The dialog's worker reports to the window's thread, as in the program (xunit's own context would run it elsewhere).
-			var previous = System.Threading.SynchronizationContext.Current;
-			System.Threading.SynchronizationContext.SetSynchronizationContext(new ThreadSynchronizationContext());
 			try
 			{
-				Assert.Equal(DialogResult.OK, SimulRadioTunerDevicePlugin.ShowStationUpdateDialog(null, list));
+				using (new ThreadSynchronizationContext())
+					Assert.Equal(DialogResult.OK, SimulRadioTunerDevicePlugin.ShowStationUpdateDialog(null, list));
 				Assert.True(File.Exists(cache));
 			}
 			finally
 			{
-				System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
 				File.Delete(cache);
 			}
 			return list;

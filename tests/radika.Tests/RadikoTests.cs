@@ -111,13 +111,8 @@ namespace radika.Tests
 			var list = new List<RadikoStation>();
 			int area = 0;
 			// The dialog's worker reports to the window's thread, as in the program (xunit's own context would run it elsewhere).
-			var previous = System.Threading.SynchronizationContext.Current;
-			System.Threading.SynchronizationContext.SetSynchronizationContext(new ThreadSynchronizationContext());
-			try {
+			using (new ThreadSynchronizationContext())
 				Assert.Equal(System.Windows.Forms.DialogResult.OK, RadikaForm.ShowStationUpdateDialog(null, list, false, ref area));
-			} finally {
-				System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
-			}
 			Assert.Equal(13, area);
 			Assert.Equal(WebSitesServer.RadikoAreas["JP13"].Select(x => x[0] + " " + x[1]), list.Select(x => x.ID + " " + x.Name));
 			Assert.All(list, x => Assert.EndsWith("/logo_large.png", x.ImageURL));
