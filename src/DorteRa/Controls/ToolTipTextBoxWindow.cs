@@ -104,16 +104,18 @@ namespace DorteRa.Controls
 							try
 							{
 								Image image = null;
-								if (value.StartsWith("http://"))
+								if (value.StartsWith("http://") || value.StartsWith("https://"))
 								{
 									using (WebClient client = new WebClient())
 									using (Stream stream = client.OpenRead(value))
-										image = Image.FromStream(stream);
+									using (Image loaded = Image.FromStream(stream))
+										image = new Bitmap(loaded);
 								}
 								else
 								{
 									using (Stream stream = File.OpenRead(value))
-										image = Image.FromStream(stream);
+									using (Image loaded = Image.FromStream(stream))
+										image = new Bitmap(loaded);
 								}
 								// Hands the image back to the UI thread. If the location changed
 								// while loading, the result is dropped, so a slow earlier load
