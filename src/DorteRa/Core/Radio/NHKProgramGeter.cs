@@ -144,6 +144,7 @@ namespace DorteRa.Core.Radio
 			}
 			catch (RadioProgramGeterException)
 			{
+				throw;
 			}
 
 			// 有効日設定
