@@ -632,8 +632,11 @@ namespace DorteRa.Core.Radio
                         }
                         return programs.ToArray();
                     }
-                } catch (XmlException) {
-                    return new RadioProgram[0];
+                } catch (XmlException ex) {
+                    lock (_cash) {
+                        _cash.Remove(url + cashKey);
+                    }
+                    throw new RadioProgramGeterException(ex);
                 } catch (WebException ex) {
                     // Network and IO failures drop the cache entry so the next call downloads
                     // again.
