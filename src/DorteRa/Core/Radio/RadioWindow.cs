@@ -1115,7 +1115,8 @@ namespace DorteRa.Core.Radio
 					break;
 
 				case EnumDoubleClickAction.TitleCopy:
-					Clipboard.SetText(program.Title);
+					if (!String.IsNullOrEmpty(program.Title))
+						Clipboard.SetText(program.Title);
 					break;
 			}
 			// Raised whatever the DoubleClickAction is, so handlers see every double-click and
