@@ -357,7 +357,8 @@ namespace DorteRa.Sound
 
                 try
                 {
-                    Marshal.Copy(bufferPointer, buffer, 0, buffer.Length);
+                    if (isSilent == 0)
+                        Marshal.Copy(bufferPointer, buffer, 0, buffer.Length);
                 }
                 finally
                 {
