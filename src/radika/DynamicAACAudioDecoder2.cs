@@ -34,7 +34,7 @@ namespace radika
         delegate nint NeAACDecDecode_Delegate(nint hDecoder, ref libfaad2.NeAACDecFrameInfo hInfo, byte[] buffer, uint buffer_size);
         private NeAACDecDecode_Delegate NeAACDecDecode;
 
-        delegate System.Text.StringBuilder NeAACDecGetErrorMessage_Delegate(byte errcode);
+        delegate nint NeAACDecGetErrorMessage_Delegate(byte errcode);
         private NeAACDecGetErrorMessage_Delegate NeAACDecGetErrorMessage;
 
         public DynamicAACAudioDecoder2(Stream stream) : base(stream)
@@ -167,7 +167,7 @@ namespace radika
             }
             else if (finfo.error != 0)
             {
-                throw new System.IO.IOException(String.Format("NeAACDecDecode  {0}", NeAACDecGetErrorMessage(finfo.error)));
+                throw new System.IO.IOException(String.Format("NeAACDecDecode  {0}", Marshal.PtrToStringAnsi(NeAACDecGetErrorMessage(finfo.error))));
             }
             if (p == IntPtr.Zero)
             {
