@@ -27,7 +27,7 @@ namespace radika
             return -1;
         }
         /// <summary>
-        /// Returns -1 when the read has not finished within timeout milliseconds.
+        /// Returns -1 when the read has not finished within timeout milliseconds; the stream is then closed.
         /// </summary>
         public static int Read(this Stream st, byte[] buffer, int offset, int count, int timeout)
         {
@@ -37,6 +37,13 @@ namespace radika
             {
                 return st.EndRead(r);
             }
+            st.Close();
+            try
+            {
+                st.EndRead(r);
+            }
+            catch (IOException) { }
+            catch (ObjectDisposedException) { }
             return -1;
         }
         /// <summary>
