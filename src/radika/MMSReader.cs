@@ -71,12 +71,12 @@ namespace radika
 			try
 			{
 				IPAddress address = null;
-				// A literal address skips DNS. Otherwise the first resolved address is used, and
+				// A literal address skips DNS. Otherwise the first resolved IPv4 address is used, and
 				// the client connects over IPv4 only.
 				if (!IPAddress.TryParse(host, out address))
 				{
 					var addresses = Dns.GetHostAddresses(host);
-					address = addresses[0];
+					address = Array.Find(addresses, a => a.AddressFamily == AddressFamily.InterNetwork) ?? addresses[0];
 				}
 
 				var endPoint = new IPEndPoint(address, port);
