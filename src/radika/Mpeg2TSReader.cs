@@ -159,7 +159,7 @@ namespace radika
                         // A repeated PMT overwrites entries by PID but never removes streams it no
                         // longer lists; only the next PAT clears them.
                         _streamTable[s.Key] =
-                            new PIDData(s.Key, s.Value);
+                            new PIDData(obj.ProgramNumber, s.Value);
                     }
                 }
             }
@@ -305,7 +305,7 @@ namespace radika
                 // check stops a long sectionLength from reading past this one packet.
                 for (int lp = 9; lp < (sectionLength + 3) - 4 && pos + 4 <= buff.Length; lp += 4)
                 {
-                    int w1 = buff[pos];
+                    int w1 = (buff[pos] << 8) | buff[pos + 1];
                     pos += 2;
 
                     var w2 = buff[pos];
@@ -314,9 +314,12 @@ namespace radika
                     var pid = ((w2 & 0x1f) << 8) | buff[pos];
                     pos++;
 
-                    // A program number of 0 names the network PID rather than a PMT, yet it is
-                    // added like any other entry.
-                    PMTTable.Add(pid);
+                    // A program number of 0 names the network PID rather than a PMT, so it is
+                    // not added.
+                    if (w1 != 0)
+                    {
+                        PMTTable.Add(pid);
+                    }
                 }
 
                 this.PMTTable = PMTTable.ToArray();
@@ -332,6 +335,8 @@ namespace radika
             /// the last type.
             /// </summary>
             public Dictionary<int, MPEG2StreamType> PIDTable { get; private set; }
+
+            public int ProgramNumber { get; private set; }
 
             public TS_PMTObject(TSPacket packet)
             {
@@ -369,6 +374,7 @@ namespace radika
                 var programNumber =
                     (buff[pos] << 8) | buff[pos + 1];
                 pos += 2;
+                this.ProgramNumber = programNumber;
 
                 flg1 = buff[pos];
                 pos++;
