@@ -135,7 +135,9 @@ namespace radika
             if (_readSize < _contentsLength)
             {
                 byte[] tmp = new byte[_contentsLength - _readSize];
-                this.RecvWrap(tmp, 0, tmp.Length);
+                Recv(tmp, 0, tmp.Length);
+                _readSize += tmp.Length;
+                _recvSize += tmp.Length;
 
                 if (_tempRecvBuff.WritableSize < tmp.Length)
                 {
