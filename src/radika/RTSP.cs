@@ -477,9 +477,9 @@ namespace radika {
                             byte[] buff = clientList[index].EndReceive(task[index], ref endPoint);
                             task[index] = null;
 
-                            // Only datagrams from the Transport source address whose SSRC matches
-                            // the channel are queued.
-                            if (endPoint.Address.Equals(_source)) {
+                            // Only datagrams whose SSRC matches the channel, and that come from the
+                            // Transport source address when one was given, are queued.
+                            if (_source == null || endPoint.Address.Equals(_source)) {
                                 var packet = ReadRTP(new MemoryStream(buff), buff.Length, ch.Mode);
                                 if (packet.SSRC == ch.SSRC) {
                                     this.AddRTPPacket(packet, ch, true);
@@ -663,10 +663,10 @@ namespace radika {
             if (x) {
                 Recv(stream, buff, 0, 2);
                 Recv(stream, buff, 0, 2);
-                xsize = BitConverter.ToUInt16(buff.Take(2).Reverse().Take(2).ToArray(), 0);
+                xsize = BitConverter.ToUInt16(buff.Take(2).Reverse().Take(2).ToArray(), 0) * 4;
 
                 SkipRecv(stream, xsize);
-                // The skipped extension counts 4 header bytes plus the length value.
+                // The skipped extension counts 4 header bytes plus the body length in bytes.
                 xsize += 4;
             }
 
@@ -714,7 +714,7 @@ namespace radika {
         }
 
         /// <summary>
-        /// Only the first resolved address is tried, on an IPv4 socket. The timeouts are set after
+        /// Only the first resolved IPv4 address is tried, on an IPv4 socket. The timeouts are set after
         /// Connect, so they apply to sends and reads but not to connecting.
         /// </summary>
         private static TcpClient OpenConnectSocket(string host, int port, int timeuotMilliSeconds) {
@@ -725,7 +725,7 @@ namespace radika {
 
                 if (!IPAddress.TryParse(host, out ipAddress)) {
                     var ipa = Dns.GetHostAddresses(host);
-                    ipAddress = ipa[0];
+                    ipAddress = ipa.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork) ?? ipa[0];
                 }
 
                 var endPoint = new IPEndPoint(ipAddress, port);
