@@ -171,14 +171,15 @@ namespace radika
                 _errMessage.Message(ee);
             }
 
-            // The scheduler is stopped before App.Save. If the save fails, the close is cancelled
-            // and the scheduler is switched back on, so the window that stays open keeps running
-            // its schedules.
+            // The scheduler is stopped before App.Save. If either save fails, the close is
+            // cancelled and the scheduler is switched back on, so the window that stays open keeps
+            // running its schedules.
             App.Scheduler.Enabled = false;
 
             try
             {
                 App.Save();
+                if (e.Cancel) App.Scheduler.Enabled = true;
             }
             catch (CheckedException ee)
             {
