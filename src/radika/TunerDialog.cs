@@ -159,7 +159,7 @@ namespace radika
 			}
 
 			// A drop on empty space appends to the end.
-			int m = tItem != null ? tItem.Index : _tunerList.Count;
+			int m = tItem != null ? Math.Min(tItem.Index, _tunerList.Count) : _tunerList.Count;
 
 			// Inserting in reverse at one index keeps the dragged items in their original order.
 			Array.Reverse(items);
