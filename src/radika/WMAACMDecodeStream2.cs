@@ -178,7 +178,7 @@ namespace radika
                         throw new IOException("ASFオブジェクトサイズが読み込めませんでした。");
                     }
 
-                    uint senemyDist = BitConverter.ToUInt32(buffer, 0);
+                    uint typeSpFsLen = BitConverter.ToUInt32(buffer, 0);
 
                     if (hederStream.Read(buffer, 0, 4) < 4)
                     {
@@ -198,8 +198,6 @@ namespace radika
                     {
                         throw new IOException("ASFオブジェクトサイズが読み込めませんでした。");
                     }
-
-                    uint typeSpFsLen = BitConverter.ToUInt32(buffer, 0);
 
                     // The length comes from the file, so it is checked against the remaining
                     // buffer before the allocation and the int cast.
