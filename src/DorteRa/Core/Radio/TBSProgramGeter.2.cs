@@ -333,15 +333,10 @@ namespace DorteRa.Core.Radio
 					return programs.ToArray();
 				}
 			}
-			catch (XmlException)
-			{
-				// Malformed XML gives an empty list instead of an error, and its cache entry is
-				// kept.
-				return new RadioProgram[] { };
-			}
 			catch (WebException e)
 			{
-				// The URL is dropped from the cache so the next call downloads it again.
+				// The URL is dropped from the cache so the next call downloads it again. Malformed
+				// XML ends in the last catch below, the same way.
 				lock (_cash)
 				{
 					_cash.Remove(url);
