@@ -191,8 +191,8 @@ namespace DorteRa.Core.Radio
 										newprogram.Title = reader.GetAttribute("title");
 										newprogram.URL = reader.GetAttribute("href");
 										// A relative href is prefixed with the site host, and an
-										// absolute http URL is kept as it is.
-										if (!string.IsNullOrEmpty(newprogram.URL) && !newprogram.URL.StartsWith("http://"))
+										// absolute http or https URL is kept as it is.
+										if (!string.IsNullOrEmpty(newprogram.URL) && !newprogram.URL.StartsWith("http://") && !newprogram.URL.StartsWith("https://"))
 										{
 											newprogram.URL = "http://www.tbs.co.jp" + newprogram.URL;
 										}
