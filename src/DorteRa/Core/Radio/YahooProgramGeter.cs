@@ -370,6 +370,7 @@ namespace DorteRa.Core.Radio {
 				}
 			}
 			catch (RadioProgramGeterException) {
+				throw;
 			}
 			foreach (RadioProgram program in programs) {
 				// Past dates keep their schedule for a month. Today and later dates expire at the
