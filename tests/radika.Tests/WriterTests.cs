@@ -325,6 +325,27 @@ namespace radika.Tests
 			Assert.InRange(samples.Max(x => (int)Math.Abs((int)x)), 3000, 32767);
 		}
 
+		/// <summary>
+		/// A damaged frame stops live playback with an IOException that carries libfaad2's own message.
+		/// </summary>
+		[Fact]
+		public void LivePlayback_ADamagedAacFrame_GivesLibfaad2sMessage()
+		{
+			var packets = AacPackets();
+			packets[5] = Audio(new byte[] { 0xAF, 1 }, Enumerable.Repeat((byte)0xFF, 200).ToArray());
+			var sink = new PcmSink();
+			var writer = new AACAMF_To_ADTSAACWriter(BaseAACAudioDecodeStream.DynamicCreate(sink));
+			string name = "live";
+			var e = Assert.Throws<IOException>(() =>
+			{
+				using (var w = new InstantAMFWriterPlugin(writer).Create(ref name, 1, null))
+				{
+					packets.ForEach(w.Write);
+				}
+			});
+			Assert.Matches("^NeAACDecDecode  \\S", e.Message);
+		}
+
 		class PcmSink : BasePCMStream
 		{
 			public readonly MemoryStream Data = new MemoryStream();
