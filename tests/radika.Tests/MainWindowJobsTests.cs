@@ -229,7 +229,8 @@ namespace radika.Tests
 
 		/// <summary>
 		/// The tuner dialog (ツール > チューナー) edits the app's tuners: two plug-ins added from its list, the second
-		/// dropped on the second row, the first removed; the order, the tuners' priority, is saved and loaded.
+		/// dropped on the second row, then the first two rows on the last, the first plug-in removed; the order, the
+		/// tuners' priority, is saved and loaded.
 		/// </summary>
 		[Fact]
 		public void TunerDialog_AddsMovesAndRemovesTuners_TheOrderIsSavedAndLoaded()
@@ -251,6 +252,10 @@ namespace radika.Tests
 				System.Drawing.Point row = list.PointToScreen(list.Items[1].Bounds.Location);
 				var drop = new DragEventArgs(new DataObject(new[] { list.Items[list.Items.Count - 1] }), 0, row.X + 1, row.Y + 1, DragDropEffects.Move, DragDropEffects.Move);
 				typeof(TunerDialog).GetMethod("listView_Tuner_DragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { list, drop });
+				// The first two rows dropped on the last one go to the end.
+				row = list.PointToScreen(list.Items[list.Items.Count - 1].Bounds.Location);
+				drop = new DragEventArgs(new DataObject(new[] { list.Items[0], list.Items[1] }), 0, row.X + 1, row.Y + 1, DragDropEffects.Move, DragDropEffects.Move);
+				typeof(TunerDialog).GetMethod("listView_Tuner_DragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { list, drop });
 				list.Items.Cast<ListViewItem>().Single(x => x.Tag is DShowTunerDevicePlugin).Selected = true;
 				((ToolStripMenuItem)field("toolStripMenuItem_Remove")).PerformClick();
 				dialog.Close();
@@ -260,7 +265,7 @@ namespace radika.Tests
 
 			var loaded = new RadikaApp();
 			loaded.Load();
-			Assert.Equal(new[] { typeof(RadikoTunerDevicePlugin), typeof(RadikoTunerCaptureDevicePlugin), typeof(HukkouRadikoTunerDevicePlugin), typeof(NHKTunerSmartFonDevicePlugin), typeof(SimulRadioTunerDevicePlugin) },
+			Assert.Equal(new[] { typeof(HukkouRadikoTunerDevicePlugin), typeof(NHKTunerSmartFonDevicePlugin), typeof(SimulRadioTunerDevicePlugin), typeof(RadikoTunerDevicePlugin), typeof(RadikoTunerCaptureDevicePlugin) },
 				loaded.TunerDevices.Select(x => x.GetType()));
 			loaded.Dispose();
 		}
