@@ -170,9 +170,9 @@ namespace radika.Tests
 		}
 
 		/// <summary>
-		/// Garbage before the first sync byte is skipped; the PAT names the PMT, the PMT the AAC PID; a PES packet
-		/// that starts a unit loses its PES header and the rest pass whole, so the payloads join into whole ADTS
-		/// frames; a short last packet ends the stream.
+		/// Garbage before the first sync byte is skipped; the PAT names the PMT but not the network PID, the PMT the
+		/// AAC PID; a PES packet that starts a unit loses its PES header and the rest pass whole, so the payloads join
+		/// into whole ADTS frames; a short last packet ends the stream.
 		/// </summary>
 		[Fact]
 		public void TS_PatPmtPesGiveTheAdtsStream()
@@ -180,6 +180,10 @@ namespace radika.Tests
 			byte[] segment = WebSitesServer.ToneSegments()[0];
 			var input = new MemoryStream();
 			input.Write(new byte[] { 1, 2, 3 }, 0, 3);
+			// A PAT that lists the network PID (program 0, PID 0x10) beside the PMT; the segment's own PAT follows.
+			byte[] networkPat = Enumerable.Repeat((byte)0xFF, 188).ToArray();
+			new byte[] { 0x47, 0x40, 0x00, 0x10, 0, 0, 0xB0, 17, 0, 1, 0xC1, 0, 0, 0, 0, 0xE0, 0x10, 0, 1, 0xF0, 0x00, 0, 0, 0, 0 }.CopyTo(networkPat, 0);
+			input.Write(networkPat, 0, 188);
 			input.Write(segment, 0, segment.Length);
 			input.Write(segment, 0, 100);
 			input.Position = 0;
@@ -203,7 +207,7 @@ namespace radika.Tests
 					}
 				}
 			}
-			Assert.Equal(segment.Length / 188, count);
+			Assert.Equal(segment.Length / 188 + 1, count);
 			Assert.Equal(new[] { 0x1000 }, pat[0].PMTTable);
 			Assert.Equal(Mpeg2TSReader.MPEG2StreamType.ISO_IEC_13818_7_AUDIO, pmt[0].PIDTable[0x100]);
 			byte[] data = es.ToArray();
