@@ -484,13 +484,13 @@ namespace DorteRa.Sound
             tmp[2] = tmp2;
             // Each output byte takes one seven-bit group, highest first; tmp[0] now holds the most
             // significant byte of size.
-            byte[] joex = {
+            byte[] synchsafe = {
                 (byte)(((tmp[1] & 224) >> 5) | ((tmp[0] & 15) << 3)),
                 (byte)(((tmp[2] & 192) >> 6) | ((tmp[1] & 31) << 2)),
                 (byte)((tmp[3] >> 7) | ((tmp[2] & 63) << 1)),
                 (byte)((tmp[3] & 127) >> 0)
             };
-            return BitConverter.ToInt32(joex, 0);
+            return BitConverter.ToInt32(synchsafe, 0);
         }
         /// <summary>
         /// ID3タグのフレームのヘッダ部を作成します。
