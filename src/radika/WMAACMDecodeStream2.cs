@@ -185,7 +185,7 @@ namespace radika
                         throw new IOException("ASFオブジェクトサイズが読み込めませんでした。");
                     }
 
-                    uint eluecycSize = BitConverter.ToUInt32(buffer, 0);
+                    uint eccDataLen = BitConverter.ToUInt32(buffer, 0);
 
                     if (hederStream.Read(buffer, 0, 2) < 2)
                     {
@@ -213,13 +213,13 @@ namespace radika
                         throw new IOException("ASFオブジェクトサイズが読み込めませんでした。");
                     }
 
-                    if (eluecycSize > hederStream.Length - hederStream.Position)
+                    if (eccDataLen > hederStream.Length - hederStream.Position)
                     {
                         throw new IOException("ASFオブジェクトサイズが読み込めませんでした。");
                     }
 
                     // Skips the error-correction data so that the stream lands on the next object.
-                    hederStream.Position += eluecycSize;
+                    hederStream.Position += eccDataLen;
 
                     if (streamType == new Guid("F8699E40-5B4D-11CF-A8FD-00805F5C442B"))
                     {
