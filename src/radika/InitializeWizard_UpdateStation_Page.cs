@@ -450,9 +450,9 @@ namespace radika
 						build = new RadikaStation(Name, null);
 						build.Station.GeterPluginID = typeof(DorteRa.Core.Radio.RadikoProgramGeterPlugin).GUID;
 						// 復興局は入れる必要があるなぁ
-						foreach (var nyaon in plugin.OfType<HukkouRadikoTunerDevicePlugin>())
+						foreach (var hukkouTuner in plugin.OfType<HukkouRadikoTunerDevicePlugin>())
 						{
-							nyaon.AddNewStation(Name, ID);
+							hukkouTuner.AddNewStation(Name, ID);
 						}
 						break;
 					case StationMode.NHK:
@@ -474,9 +474,9 @@ namespace radika
 								break;
 						}
 						// NHKならこれだろな
-						foreach (var matsu in plugin.OfType<BaseNHKTunerDevicePlugin>())
+						foreach (var nhkTuner in plugin.OfType<BaseNHKTunerDevicePlugin>())
 						{
-							matsu.AddNewStation(Name, ID);
+							nhkTuner.AddNewStation(Name, ID);
 						}
 						break;
 					default:
