@@ -145,15 +145,15 @@ namespace radika
             r = faacDecDecode(decoder, buff, ref consumed, pcmbuff, ref samples);
             // Only 0 is success; codes 2 and 3 get named messages, and any other code is reported
             // as a number.
-            if (r == 3)
+            if (r == FAAD_FATAL_ERROR)
             {
                 throw new System.IO.IOException("faacDecDecode FAAD_FATAL_ERROR");
             }
-            else if (r == 2)
+            else if (r == FAAD_ERROR)
             {
                 throw new System.IO.IOException("faacDecDecode FAAD_ERROR");
             }
-            else if (r != 0)
+            else if (r != FAAD_OK)
             {
                 throw new System.IO.IOException("faacDecDecode UnknownError " + r.ToString());
             }

@@ -157,11 +157,11 @@ namespace radika
             IntPtr p = NeAACDecDecode(decoder, ref finfo, buff, (uint)buff.Length);
             // The error field is checked before the returned pointer, so a failed frame reports
             // its error code, not just a null pointer.
-            if (finfo.error == 3)
+            if (finfo.error == FAAD_FATAL_ERROR)
             {
                 throw new System.IO.IOException("NeAACDecDecode FAAD_FATAL_ERROR");
             }
-            else if (finfo.error == 2)
+            else if (finfo.error == FAAD_ERROR)
             {
                 throw new System.IO.IOException("NeAACDecDecode FAAD_ERROR");
             }
