@@ -632,14 +632,9 @@ namespace DorteRa.Core.Radio
                         }
                         return programs.ToArray();
                     }
-                } catch (XmlException ex) {
-                    lock (_cash) {
-                        _cash.Remove(url + cashKey);
-                    }
-                    throw new RadioProgramGeterException(ex);
                 } catch (WebException ex) {
                     // Network and IO failures drop the cache entry so the next call downloads
-                    // again.
+                    // again. Malformed XML ends in the last catch below, the same way.
                     lock (_cash) {
                         _cash.Remove(url + cashKey);
                     }
