@@ -132,19 +132,12 @@ namespace DorteRa.Core.Radio
 			{
 			}
 
-			try
+			foreach (RadioProgram program in GetNHKPrograms(date, place, station))
 			{
-				foreach (RadioProgram program in GetNHKPrograms(date, place, station))
+				if (program.Begin >= date.Date && program.Begin < date.AddDays(1).Date)
 				{
-					if (program.Begin >= date.Date && program.Begin < date.AddDays(1).Date)
-					{
-						programs.Add(program);
-					}
+					programs.Add(program);
 				}
-			}
-			catch (RadioProgramGeterException)
-			{
-				throw;
 			}
 
 			// 有効日設定

@@ -359,18 +359,13 @@ namespace DorteRa.Core.Radio {
 			}
 			catch (RadioProgramGeterException) {
 			}
-			try {
-				foreach (RadioProgram program in GetYahooPrograms(date, area, category, stationName, 5, 24)) {
-					if (program.Begin >= dayBegin && program.Begin < dayEnd) {
-						// Skips a programme whose start matches the last one added, which is where
-						// the two pages overlap. Only the last entry is compared.
-						if (programs.Count <= 0 || program.Begin != programs[programs.Count - 1].Begin)
-							programs.Add(program);
-					}
+			foreach (RadioProgram program in GetYahooPrograms(date, area, category, stationName, 5, 24)) {
+				if (program.Begin >= dayBegin && program.Begin < dayEnd) {
+					// Skips a programme whose start matches the last one added, which is where
+					// the two pages overlap. Only the last entry is compared.
+					if (programs.Count <= 0 || program.Begin != programs[programs.Count - 1].Begin)
+						programs.Add(program);
 				}
-			}
-			catch (RadioProgramGeterException) {
-				throw;
 			}
 			foreach (RadioProgram program in programs) {
 				// Past dates keep their schedule for a month. Today and later dates expire at the
