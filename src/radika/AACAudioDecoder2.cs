@@ -78,7 +78,7 @@ namespace radika
 			}
 			else if (frameInfo.error != 0)
 			{
-				throw new System.IO.IOException(string.Format("NeAACDecDecode  {0}", libfaad2.NeAACDecGetErrorMessage(frameInfo.error)));
+				throw new System.IO.IOException(string.Format("NeAACDecDecode  {0}", Marshal.PtrToStringAnsi(libfaad2.NeAACDecGetErrorMessage(frameInfo.error))));
 			}
 
 			// This is the amount of input used, which can be less than the block. The caller

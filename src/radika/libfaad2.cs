@@ -30,12 +30,8 @@ namespace radika
 			ref NeAACDecFrameInfo hInfo,
 			byte[] buffer,
 			uint buffer_size);
-		[DllImport("libfaad2.dll", EntryPoint = "NeAACDecGetErrorMessage")]
-		private static extern IntPtr NeAACDecGetErrorMessageNative(byte errcode);
-		public static StringBuilder NeAACDecGetErrorMessage(byte errcode)
-		{
-			return new StringBuilder(Marshal.PtrToStringAnsi(NeAACDecGetErrorMessageNative(errcode)));
-		}
+		[DllImport("libfaad2.dll")]
+		public static extern IntPtr NeAACDecGetErrorMessage(byte errcode);
 		/// <summary>
 		/// The fields must match the native frame info in order and size, and channel_position is
 		/// marshalled as exactly 64 bytes. NeAACDecDecode fills this struct through ref.
