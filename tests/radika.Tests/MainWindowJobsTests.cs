@@ -210,6 +210,53 @@ namespace radika.Tests
 		}
 
 		/// <summary>
+		/// The guide's view refetches for a date in another month that has the same day number, prints the
+		/// same pages again when a preview's document is printed, and opens on Enter the programme that the
+		/// arrow keys chose.
+		/// </summary>
+		[Fact]
+		public void Guide_FollowsTheChosenDateAndTheKeysAndPrintsAgain()
+		{
+			using (var view = new DorteRa.Core.Radio.RadioView())
+			{
+				view.ViewDateTime = new DateTime(2026, 12, 17, 5, 0, 0);
+				for (int i = 0; i < 12; i++)   // with no source, each station shows rows for the view's date
+					view.Stations.Add(new DorteRa.Core.Radio.RadioView.RadioViewStation("局" + i));
+				view.ViewDateTime = new DateTime(2027, 1, 17, 5, 0, 0);
+				Assert.Contains(view.GetPrograms(view.Stations[0]), p => p.Begin == new DateTime(2027, 1, 17));
+
+				// No printer is installed here, so a job runs as PrintDocument.Print runs it: begin, then pages
+				// while HasMorePages, each on a letter-sized bitmap.
+				var document = view.GetPrintDocument();
+				var bounds = new System.Drawing.Rectangle(0, 0, 850, 1100);
+				Func<int> print = () =>
+				{
+					Func<string, object, object> raise = (name, e) => typeof(System.Drawing.Printing.PrintDocument).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(document, new[] { e });
+					raise("OnBeginPrint", new System.Drawing.Printing.PrintEventArgs());
+					int pages = 0;
+					System.Drawing.Printing.PrintPageEventArgs page;
+					do
+					{
+						page = new System.Drawing.Printing.PrintPageEventArgs(System.Drawing.Graphics.FromImage(new System.Drawing.Bitmap(850, 1100)), bounds, bounds, null);
+						raise("OnPrintPage", page);
+						pages++;
+					} while (page.HasMorePages);
+					return pages;
+				};
+				int previewed = print();         // the preview
+				Assert.True(previewed > 1);
+				Assert.Equal(previewed, print());  // the print from the preview
+
+				DorteRa.Core.Radio.RadioProgram opened = null;
+				view.RadioProgramDoubleClick += (s, e) => opened = e.Program;
+				MethodInfo key = typeof(Control).GetMethod("OnPreviewKeyDown", BindingFlags.Instance | BindingFlags.NonPublic);
+				key.Invoke(view, new object[] { new PreviewKeyDownEventArgs(Keys.Down) });
+				key.Invoke(view, new object[] { new PreviewKeyDownEventArgs(Keys.Enter) });
+				Assert.NotNull(view.SelectedItem);
+				Assert.Same(view.SelectedItem, opened);
+			}
+		}
+		/// <summary>
 		/// With no RadikaSetting.xml, the program starts with the network tuners: the station wizard hands
 		/// an NHK station's ID to the NHK tuner, and Radiko comes first.
 		/// </summary>

@@ -252,9 +252,9 @@ namespace DorteRa.Core.Radio
             {
                 if (_viewDateTime != value)
                 {
-                    // When the day number differs, every cached list is set to null first, so
+                    // When the date differs, every cached list is set to null first, so
                     // UpdateStations below queues fetches for the new date.
-                    if (_viewDateTime.Day != value.Day)
+                    if (_viewDateTime.Date != value.Date)
                     {
                         this.ClearRadioProgram();
                     }
@@ -1791,6 +1791,13 @@ namespace DorteRa.Core.Radio
             {
                 this.PrintCount = 0;
             }
+            protected override void OnBeginPrint(PrintEventArgs e)
+            {
+                // A preview and the print made from it run the same document, so each job starts
+                // at the first station.
+                this.PrintCount = 0;
+                base.OnBeginPrint(e);
+            }
         }
 
         /// <summary>
@@ -1815,8 +1822,7 @@ namespace DorteRa.Core.Radio
             this.doubleBufferPanelDraw(e.Graphics, this.TimeBarWidth, this.StationBarHeight, true, mypd.PrintCount, allstationcount);
             this.RadioViewDraw(e.Graphics, 0, 0, true, mypd.PrintCount, allstationcount);
             // PrintCount is the index of the first station on the next page. It lives on the
-            // document, and GetPrintDocument makes a new document each time, so every job starts
-            // at 0.
+            // document, and OnBeginPrint sets it back to 0, so every job starts at 0.
             mypd.PrintCount += allstationcount;
             e.HasMorePages = mypd.PrintCount < this.Stations.Count;
         }
@@ -1850,18 +1856,20 @@ namespace DorteRa.Core.Radio
 
         private void OnEnter()
         {
-            if (this.MouseSchedule != null)
+            // Acts on the selection, which a mouse press sets to what is under the cursor and the
+            // arrow keys move to another programme.
+            if (this.SelectedSchedule != null && this.SelectedItem == null)
             {
                 if (this.RadioScheduleDoubleClick != null)
                 {
-                    this.RadioScheduleDoubleClick(this, new RadioScheduleEventArgs(this.MouseSchedule));
+                    this.RadioScheduleDoubleClick(this, new RadioScheduleEventArgs(this.SelectedSchedule));
                 }
             }
-            else if (this.MouseItem != null)
+            else if (this.SelectedItem != null)
             {
                 if (this.RadioProgramDoubleClick != null)
                 {
-                    this.RadioProgramDoubleClick(this, new RadioProgramEventArgs(this.MouseItem));
+                    this.RadioProgramDoubleClick(this, new RadioProgramEventArgs(this.SelectedItem));
                 }
             }
         }
