@@ -111,8 +111,9 @@ namespace radika.Tests
 				short[] played = Played(wav);
 				const int half = 44100;     // half a second of 44.1 kHz stereo
 				Func<IEnumerable<short>, double> rms = x => Math.Sqrt(x.Average(v => (double)v * v));
-				// A quarter of full scale at first; at the end 440 Hz is down some 12 dB.
-				Assert.InRange(rms(played.Take(half)), 5700, 5900);
+				// A quarter of full scale at first (its peak, which a late start's silence leaves as it is); at
+				// the end 440 Hz is down some 12 dB.
+				Assert.InRange(played.Take(half).Max(v => Math.Abs((int)v)), 8000, 8400);
 				Assert.InRange(rms(played.Skip(played.Length - half)), 1000, 1900);
 			}
 			finally
