@@ -237,7 +237,7 @@ namespace radika.Tests
 					System.Drawing.Printing.PrintPageEventArgs page;
 					do
 					{
-						page = new System.Drawing.Printing.PrintPageEventArgs(System.Drawing.Graphics.FromImage(new System.Drawing.Bitmap(850, 1100)), bounds, bounds, null);
+						page = new System.Drawing.Printing.PrintPageEventArgs(System.Drawing.Graphics.FromImage(new System.Drawing.Bitmap(bounds.Width, bounds.Height)), bounds, bounds, null);
 						raise("OnPrintPage", page);
 						pages++;
 					} while (page.HasMorePages);
@@ -256,6 +256,7 @@ namespace radika.Tests
 				Assert.Same(view.SelectedItem, opened);
 			}
 		}
+
 		/// <summary>
 		/// With no RadikaSetting.xml, the program starts with the network tuners: the station wizard hands
 		/// an NHK station's ID to the NHK tuner, and Radiko comes first.
